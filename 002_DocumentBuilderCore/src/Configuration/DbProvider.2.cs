@@ -1,0 +1,8 @@
+namespace DocumentBuilder.Core.Configuration
+{
+    public enum DbProvider
+    {
+        MySQL,
+        MSSQL
+    }
+}

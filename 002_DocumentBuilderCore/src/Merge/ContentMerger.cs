@@ -1,0 +1,184 @@
+using B3.Common.Logging;
+using B3.Common.OtherExtensions;
+using DocumentBuilder.Contracts;
+using DocumentBuilder.Core.Extensions;
+using DocumentBuilder.Core.Model;
+using DocumentBuilder.Core.Model.Template.Parts;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+
+namespace DocumentBuilder.Core.Merge
+{
+	public class ContentMerger
+	{
+        private readonly IErrorLogger? _errorLogger;
+
+        public ContentMerger(IErrorLogger? errorLogger = null)
+        {
+            _errorLogger = errorLogger;
+        }
+
+        private void LogStrippedTokens(MatchCollection strippedTokenMatches, ICollection<MergeField>? templateMergeFields, string? templateContentFriendlyID, string? groupName)
+        {
+            if (_errorLogger == null || strippedTokenMatches.Count == 0) return;
+            var logMetaData = LogMetaData.Create(groupName);
+            foreach (Match match in strippedTokenMatches)
+            {
+                string? tokenName = MergeTokenParser.UnwrapTokenName(match.Value);
+                string reason;
+
+                bool isDeclared = templateMergeFields != null && templateMergeFields.Any(f => string.Equals(f.FullyQualifiedName, tokenName, StringComparison.OrdinalIgnoreCase));
+                reason = isDeclared
+                    ? "declared with no value supplied"
+                    : "not declared in the template's MergeFields list";
+                _errorLogger.AddWarningToErrorLog($"Merge token {match.Value} was stripped from template content '{templateContentFriendlyID ?? "(unknown)"}': {reason}.", logMetaData);
+            }
+        }
+
+        private ICollection<MergeFieldWithValue> GetTransformedValues(ICollection<MergeValueTransformer> mergeValueTransformers, ICollection<MergeFieldWithValue> mergeFieldWithValues)
+        {
+            foreach (var mergeValueTransformer in mergeValueTransformers)
+            {
+                var mergeLookupValuesToTransform = mergeFieldWithValues?
+                    .Where(lv => !string.IsNullOrEmpty(lv.Value) && lv.Value.Contains(mergeValueTransformer.SearchForString));
+                if (mergeLookupValuesToTransform != null)
+                {
+                    foreach (var lookupValueToTransform in mergeLookupValuesToTransform)
+                    {
+                        lookupValueToTransform.Value = lookupValueToTransform.Value.Replace(
+                            mergeValueTransformer.SearchForString,
+                            mergeValueTransformer.ReplacementString);
+                    }
+                }
+            }
+            return mergeFieldWithValues;
+        }
+
+        public async Task<MergedContent?> GetMergedContent(string? mergeInput, ICollection<MergeFieldWithValue>? mergeFieldsWithValues, ICollection<MergeField>? templateMergeFields, ICollection<MergeValueTransformer>? mergeValueTransformers, string? templateContentFriendlyID = null, string? groupName = null)
+        {
+            string? includedImageUrl = null;
+
+            if (string.IsNullOrEmpty(mergeInput)) return null;
+
+            if (mergeValueTransformers != null
+                && mergeValueTransformers.Any()
+                && mergeFieldsWithValues != null
+                && mergeFieldsWithValues.Any())
+            {
+                mergeFieldsWithValues = GetTransformedValues(mergeValueTransformers, mergeFieldsWithValues);
+            }
+
+            var replacedMergeFieldsWithFullyQualifiedNames = templateMergeFields?.Count > 0
+                        ? templateMergeFields.Aggregate(mergeInput,
+                     (current, mergeField) => MergeHelperStringExtensions.CaseInsensitiveReplace(current, "[[" + mergeField.FriendlyName + "]]", "[[" + mergeField.FullyQualifiedName + "]]"))
+                        : mergeInput;
+
+            var replaceIfNullMergeFieldsWithFullyQualifiedNames = templateMergeFields?.Count > 0
+                ? templateMergeFields.Aggregate(replacedMergeFieldsWithFullyQualifiedNames,
+         (current, mergeField) => MergeHelperStringExtensions.CaseInsensitiveReplace(current, $"{"[["}{"=ReplaceIfNull"}({mergeField.FriendlyName}){"]]"}", $"{"[["}{"=ReplaceIfNull"}({mergeField.FullyQualifiedName}){"]]"}"))
+                : replacedMergeFieldsWithFullyQualifiedNames;
+
+            var secondMerge = replaceIfNullMergeFieldsWithFullyQualifiedNames;
+
+            var newFieldsWithValuesList = mergeFieldsWithValues?.ToList();
+
+            if (newFieldsWithValuesList != null && newFieldsWithValuesList.Count > 0)
+            {
+                var client = new DocumentBuilder.Core.Extensions.BitlyAPIWrapper();
+                var fieldsWithValuesList = new List<MergeFieldWithValue>();
+
+                foreach (var fieldWithValue in newFieldsWithValuesList)
+                {
+                    if (!string.IsNullOrEmpty(fieldWithValue.Value)
+                        && MergeHelperStringExtensions.IsValidURL(fieldWithValue.Value))
+                    {
+                        var isUrlEligibleForShortening = 
+                            fieldWithValue.Name == "EmployeeLink" 
+                            || fieldWithValue.Name == "RequestCarBackLink"
+                            || fieldWithValue.Name == "ServiceTermsLink"
+                            || fieldWithValue.Name == "SignUpLink";
+
+                        if (isUrlEligibleForShortening)
+                        {
+                            var shortenedUrl = await client.ShortenLink(fieldWithValue.Value);
+                            MergeFieldWithValue toAdd = new()
+                            {
+                                Name = fieldWithValue.Name,
+                                Value = shortenedUrl
+                            };
+                            fieldsWithValuesList.Add(toAdd);
+                        }
+                        else if (fieldWithValue.Name == "EmployeeImageUrl")
+                        {
+                            includedImageUrl = fieldWithValue.Value;
+                        }
+                        else
+                        {
+                            fieldsWithValuesList.Add(fieldWithValue);
+                        }
+                    }
+                    else
+                    {
+                        fieldsWithValuesList.Add(fieldWithValue);
+                    }
+                }
+                newFieldsWithValuesList = fieldsWithValuesList;
+            }
+
+            // takes the page content
+            // extracts the list of merge fields that are in the content
+            // then tries to merge the merge field rules to populate the merge fields, producing new content
+            // if after merging there are still unpopulated merge fields, it removes them from the page
+
+            newFieldsWithValuesList?.ObjectToJson();
+
+            var thirdMerge = newFieldsWithValuesList?.Count > 0
+                ? newFieldsWithValuesList.Aggregate(secondMerge,
+                    (current, mergeField) => MergeHelperStringExtensions.CaseInsensitiveReplace(current, "[[" + mergeField.Name + "]]", mergeField.Value))
+                    : secondMerge;
+
+            const string notReplaceIfNull = @"(?!=ReplaceIfNull)";
+
+            string pattern = Regex.Escape("[[") + notReplaceIfNull + ".+?" + Regex.Escape("]]");
+            var strippedTokenMatches = Regex.Matches(thirdMerge, pattern);
+            var mergeTokenNulled = Regex.Replace(thirdMerge, pattern, "");
+
+            LogStrippedTokens(strippedTokenMatches, templateMergeFields, templateContentFriendlyID, groupName);
+
+            if (mergeTokenNulled.Contains("=ReplaceIfNull"))
+            {
+                // we haven't hit all the possible merge fields in the list, and are instead getting cheeky substituting them with "=ReplaceIfNull(" our value ")"
+                var productionMatches = templateMergeFields?.Count > 0
+                    ? templateMergeFields.Aggregate(mergeTokenNulled,
+                        (current, mergeField) => current.CaseInsensitiveReplaceNullable(mergeField, mergeFieldsWithValues))
+                        : mergeTokenNulled;
+
+                if (productionMatches.Contains("[["))
+                {
+                    var pattern2 = Regex.Escape("[[") + ".+?" + Regex.Escape("]]");
+                    var clearedTokenMatches = Regex.Matches(productionMatches, pattern2);
+                    if (clearedTokenMatches.Count > 0)
+                    {
+                        Console.WriteLine($"[ContentMerger] Warning: Removing {clearedTokenMatches.Count} unresolved merge fields: {string.Join(", ", clearedTokenMatches.Select(m => m.Value))}");
+                    }
+                    productionMatches = Regex.Replace(productionMatches, pattern2, string.Empty);
+                }
+
+                return new MergedContent
+                {
+                    Content = productionMatches,
+                    IncludedImageUrl = includedImageUrl
+                };
+            }
+
+            return new MergedContent()
+            {
+                Content = mergeTokenNulled,
+                IncludedImageUrl = includedImageUrl
+            };
+        }
+	}
+}

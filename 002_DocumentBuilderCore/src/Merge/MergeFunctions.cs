@@ -1,0 +1,36 @@
+using DocumentBuilder.Contracts;
+using DocumentBuilder.Core.Model;
+using System;
+
+namespace DocumentBuilder.Core.Merge
+{
+    public static class MergeFunctions
+	{
+		public static MergeType GetMergeTypeFromString(string? input)
+		{
+			if (input == null)
+				return MergeType.Website;
+
+			if (Enum.TryParse<MergeType>(input.Trim(), true, out var mergeType))
+				return mergeType;
+
+			switch (input.Trim().ToLower())
+			{
+				case "xml":
+					return MergeType.Xml;
+				case "web":
+				case "website":
+				case "online":
+				case "internet":
+					return MergeType.Website;
+				case "txt":
+				case "document":
+				case "text":
+				case "plain":
+					return MergeType.Text;
+				default:
+					return MergeType.Website;
+			}
+		}
+	}
+}
