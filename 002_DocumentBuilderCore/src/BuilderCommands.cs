@@ -117,7 +117,7 @@ public class BuilderCommands
         if (templateForMerge.Template.MergeFields != null && templateForMerge.Template.MergeFields.Any())
         {
             // Lookup values are added before the manually supplied ones.
-            allMergeValues = new MergeFieldQueryBuilder(_httpClientFactory)
+            allMergeValues = new Merge.MergeFieldQueryBuilder(_httpClientFactory)
                 .AddMergeFieldsFromMergeLookups(mergeLookups, null)
                 .AddMergeFieldsManually(mergeFieldsWithValues)
                 .Build() ?? new List<MergeFieldWithValue>();
@@ -137,7 +137,7 @@ public class BuilderCommands
             Subject = mergedSubject?.Content,
             IncludedImageUrl = mergedBody?.IncludedImageUrl,
             MergeSourceData = allMergeValues != null 
-                                    ? new (allMergeValues
+                                    ? new Dictionary<string, object?>(allMergeValues
                                             .Where(x => x?.Name != null)
                                             .Select(x => new KeyValuePair<string, object?>(x.Name, x.Value))) 
                                     : null

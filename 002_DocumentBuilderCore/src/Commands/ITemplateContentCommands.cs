@@ -1,4 +1,4 @@
-using B3.Data.Core;
+using TELTATRO.Data.Core;
 using DocumentBuilder.Core.Model.Template;
 using System.Threading.Tasks;
 

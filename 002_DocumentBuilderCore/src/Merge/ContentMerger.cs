@@ -1,5 +1,5 @@
-using B3.Common.Logging;
-using B3.Common.OtherExtensions;
+using TELTATRO.Common.Logging;
+using TELTATRO.Common.OtherExtensions;
 using DocumentBuilder.Contracts;
 using DocumentBuilder.Core.Extensions;
 using DocumentBuilder.Core.Model;
@@ -133,7 +133,7 @@ namespace DocumentBuilder.Core.Merge
             // then tries to merge the merge field rules to populate the merge fields, producing new content
             // if after merging there are still unpopulated merge fields, it removes them from the page
 
-            newFieldsWithValuesList?.ObjectToJson();
+            newFieldsWithValuesList?.ToJson();
 
             var thirdMerge = newFieldsWithValuesList?.Count > 0
                 ? newFieldsWithValuesList.Aggregate(secondMerge,

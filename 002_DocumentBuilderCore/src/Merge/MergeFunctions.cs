@@ -9,7 +9,7 @@ namespace DocumentBuilder.Core.Merge
 		public static MergeType GetMergeTypeFromString(string? input)
 		{
 			if (input == null)
-				return MergeType.Website;
+				return MergeType.HTML;
 
 			if (Enum.TryParse<MergeType>(input.Trim(), true, out var mergeType))
 				return mergeType;
@@ -17,19 +17,19 @@ namespace DocumentBuilder.Core.Merge
 			switch (input.Trim().ToLower())
 			{
 				case "xml":
-					return MergeType.Xml;
+					return MergeType.XML;
 				case "web":
 				case "website":
 				case "online":
 				case "internet":
-					return MergeType.Website;
+					return MergeType.HTML;
 				case "txt":
 				case "document":
 				case "text":
 				case "plain":
 					return MergeType.Text;
 				default:
-					return MergeType.Website;
+					return MergeType.HTML;
 			}
 		}
 	}

@@ -1,4 +1,4 @@
-using B3.Data.Core;
+using TELTATRO.Data.Core;
 using Newtonsoft.Json;
 
 namespace DocumentBuilder.Core.Model;

@@ -1,4 +1,4 @@
-using B3.Data.Core;
+using TELTATRO.Data.Core;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -9,6 +9,6 @@ namespace DocumentBuilder.Core.Repositories
         /// <summary>
         /// Each seed content is paired with a file name.
         /// </summary>
-        IEnumerable<(string fileName, TemplateContent)> GetAllWithFileNames();
+        IEnumerable<(string fileName, TemplateContent TemplateContent)> GetAllWithFileNames();
     }
 }

@@ -1,5 +1,4 @@
 using DocumentBuilder.Core.Configuration;
-using TELTATRO.ServiceInfrastructure.Configuration;
 
 namespace DocumentBuilder.Builder.Configuration
 {

@@ -1,5 +1,5 @@
 using DocumentBuilder.Builder.Configuration;
-using B3.Common.Logging;
+using TELTATRO.Common.Logging;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
 

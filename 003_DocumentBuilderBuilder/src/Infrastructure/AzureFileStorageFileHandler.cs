@@ -1,5 +1,5 @@
 using DocumentBuilder.Builder.Configuration;
-using B3.Common.Logging;
+using TELTATRO.Common.Logging;
 using Azure;
 using Azure.Storage.Files.Shares;
 using Azure.Storage.Files.Shares.Models;

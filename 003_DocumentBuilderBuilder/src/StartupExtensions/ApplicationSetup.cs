@@ -6,7 +6,7 @@ using DocumentBuilder.Data.Commands.MSSQL;
 using DocumentBuilder.Data.Commands.MySQL;
 using DocumentBuilder.Data.Queries.MSSQL;
 using DocumentBuilder.Data.Queries.MySQL;
-using B3.Common.Logging;
+using TELTATRO.Common.Logging;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace DocumentBuilder.Builder.StartupExtensions

@@ -1,5 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-using B3.Data.Core;
+using TELTATRO.Data.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

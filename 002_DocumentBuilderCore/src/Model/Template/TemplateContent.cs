@@ -1,5 +1,5 @@
-using B3.Data.Core;
-using B3.Data.Core.DapperContrib;
+using TELTATRO.Data.Core;
+using TELTATRO.Data.Core.DapperContrib;
 
 namespace DocumentBuilder.Core.Model.Template;
 

@@ -1,5 +1,5 @@
-using B3.Common.Logging;
-using B3.Data.Core.DapperContrib;
+using TELTATRO.Common.Logging;
+using TELTATRO.Data.Core.DapperContrib;
 using Dapper;
 using DocumentBuilder.Core;
 using DocumentBuilder.Core.Commands;

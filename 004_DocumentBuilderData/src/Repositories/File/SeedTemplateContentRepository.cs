@@ -47,5 +47,16 @@ namespace DocumentBuilder.Data.Repositories.File
 
             return list;
         }
+
+        /// <summary>
+        /// The same files as GetAll, each with its name without the extension.
+        /// </summary>
+        public IEnumerable<(string fileName, TemplateContent TemplateContent)> GetAllWithFileNames() =>
+            Directory.Exists(_seedTemplateContentFolder)
+                ? Directory.EnumerateFiles(_seedTemplateContentFolder)
+                    .Where(file => file.EndsWith(".json"))
+                    .Select(file => (Path.GetFileNameWithoutExtension(file), JsonConvert.DeserializeObject<TemplateContent>(System.IO.File.ReadAllText(file))!))
+                    .ToList()
+                : [];
     }
 }

@@ -1,6 +1,6 @@
-using B3.Data.Core;
-using B3.Data.Core.DapperContrib;
-using B3.Data.SQLServer.ExtensionMethods;
+using TELTATRO.Data.Core;
+using TELTATRO.Data.Core.DapperContrib;
+using TELTATRO.Data.SQLServer.ExtensionMethods;
 using Dapper;
 using DocumentBuilder.Core.Commands;
 using DocumentBuilder.Core.Queries;

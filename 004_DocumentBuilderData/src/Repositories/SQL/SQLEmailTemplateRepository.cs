@@ -1,5 +1,5 @@
-using B3.Data.Core.DapperContrib;
-using B3.Data.SQLServer.Repositories;
+using TELTATRO.Data.Core.DapperContrib;
+using TELTATRO.Data.SQLServer.Repositories;
 using Dapper;
 using DocumentBuilder.Core;
 using DocumentBuilder.Core.Model.EmailTemplate;
