@@ -9,7 +9,10 @@ namespace DocumentBuilder.Core.Extensions
     public class BitlyAPIWrapper
     {
         private static readonly string _app = "YOUR_APP_NAME";
-        private static readonly string _apiBaseUrl = "https://api-ssl.bitly.com";
+        /// <summary>
+        /// The BITLY_API_BASE_URL environment variable can point the shortener elsewhere.
+        /// </summary>
+        private static readonly string _apiBaseUrl = Environment.GetEnvironmentVariable("BITLY_API_BASE_URL") ?? "https://api-ssl.bitly.com";
         private static readonly string _accessToken = "YOUR_ACCESS_TOKEN";
         private static readonly string _clientId = "YOUR_CLIENT_ID";
         private static readonly string _clientSecret = "YOUR_CLIENT_SECRET";
@@ -21,7 +24,8 @@ namespace DocumentBuilder.Core.Extensions
             {
                 using var client = new HttpClient();
 
-                string requestString = string.Format("https://api-ssl.bitly.com/v3/shorten?access_token={0}&longUrl={1}&format=json",
+                string requestString = string.Format("{0}/v3/shorten?access_token={1}&longUrl={2}&format=json",
+                    _apiBaseUrl,
                     _accessToken,
                     WebUtility.UrlEncode(longUrl));
 

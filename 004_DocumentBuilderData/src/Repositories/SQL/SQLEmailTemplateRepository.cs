@@ -26,9 +26,9 @@ namespace DocumentBuilder.Data.Repositories.SQL
             : base(connectionString)
         {
             ConnectionString = connectionString;
-            // Replaces the shared static mapper, so every type resolves to the EmailTemplates
-            // table after this runs.
-            SqlMapperExtensions.TableNameMapper = (type) => "EmailTemplate".Pluralize();
+            // The mapper is shared and static: EmailTemplate maps to its table, and every other
+            // type keeps its own plural table name.
+            SqlMapperExtensions.TableNameMapper = (type) => type == typeof(EmailTemplate) ? "EmailTemplate".Pluralize() : type.Name.Pluralize();
         }
 
         public override async Task<IEnumerable<EmailTemplate>> GetAll()
