@@ -68,7 +68,8 @@ namespace DocumentBuilder.Core.Merge
                 && mergeFieldsWithValues != null
                 && mergeFieldsWithValues.Any())
             {
-                mergeFieldsWithValues = GetTransformedValues(mergeValueTransformers, mergeFieldsWithValues);
+                // Copies are transformed, so values merged again (the subject after the body) are escaped once.
+                mergeFieldsWithValues = GetTransformedValues(mergeValueTransformers, mergeFieldsWithValues.Select(x => new MergeFieldWithValue { Name = x.Name, Value = x.Value }).ToList());
             }
 
             var replacedMergeFieldsWithFullyQualifiedNames = templateMergeFields?.Count > 0

@@ -1,4 +1,5 @@
 using DocumentBuilder.UI.Components.Configuration;
+using DocumentBuilder.UI.Components.Operations;
 using DocumentBuilder.UI.DataAccess.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
@@ -25,6 +26,10 @@ public static class ServiceCollectionExtensions
                     dataAccess.DocumentBuilderAPIBaseURL = blick.Value.APIBaseURL;
                 }
             );
+
+        // The templates API is reached at the data-access base URL set above.
+        services.AddHttpClient<ITemplatesQuery, TemplatesQuery>((provider, httpClient) =>
+            httpClient.BaseAddress = new Uri(provider.GetRequiredService<IOptions<DocumentBuilderUIDataAccessConfiguration>>().Value.DocumentBuilderAPIBaseURL));
 
         return services;
     }

@@ -1,4 +1,3 @@
-using TELTATRO.Common.ErrorHandling;
 using DocumentBuilder.Core.Model.Template;
 using DocumentBuilder.UI.DataAccess.Extensions;
 
