@@ -34,27 +34,24 @@ public static class TestEnvironment
     [ModuleInitializer]
     internal static void PointShortenerAtStandIn() => Environment.SetEnvironmentVariable("BITLY_API_BASE_URL", RemoteServices);
 
-    public static async Task<string> CreateDatabase(string name)
+    /// <summary>
+    /// Settings for a fresh, empty database on the local MariaDB.
+    /// </summary>
+    public static async Task<AppConfiguration> CreateDatabase(string name, string seedFolder)
     {
         await using var connection = new MySqlConnection(DatabaseServer);
         await connection.OpenAsync();
         await using var command = new MySqlCommand($"DROP DATABASE IF EXISTS {name}; CREATE DATABASE {name};", connection);
         await command.ExecuteNonQueryAsync();
-        return $"{DatabaseServer};Database={name}";
+        return new AppConfiguration { DbProvider = DbProvider.MySQL, DatabaseConnectionString = $"{DatabaseServer};Database={name}", SeedTemplateFolderPath = seedFolder };
     }
 
     /// <summary>
-    /// A fresh database set up as a host does it: migrated, registered through ApplicationSetup.
+    /// The start work of a host: migration and registrations through ApplicationSetup.
     /// </summary>
-    public static async Task<ServiceProvider> StartDocumentBuilder(string databaseName, string seedFolder, IErrorLogger errorLogger, FileHandlerConfiguration? fileHandlerConfiguration = null, IServiceCollection? services = null)
+    public static ServiceProvider Start(AppConfiguration appConfiguration, IErrorLogger errorLogger, FileHandlerConfiguration? fileHandlerConfiguration = null)
     {
-        var appConfiguration = new AppConfiguration
-        {
-            DbProvider = DbProvider.MySQL,
-            DatabaseConnectionString = await CreateDatabase(databaseName),
-            SeedTemplateFolderPath = seedFolder
-        };
-        services ??= new ServiceCollection();
+        var services = new ServiceCollection();
         services.AddDocumentBuilder(appConfiguration, fileHandlerConfiguration ?? new FileHandlerConfiguration(), errorLogger);
         return services.BuildServiceProvider();
     }
@@ -74,17 +71,27 @@ public sealed class RecordingErrorLogger : IErrorLogger
 /// <summary>
 /// The example's seed in a fresh database, seeded for the tenant "acme".
 /// </summary>
-public sealed class SeededDatabase : IAsyncLifetime
+public class SeededDatabase : IAsyncLifetime
 {
     public const string Tenant = "acme";
+    private readonly string _databaseName;
+
+    public SeededDatabase() : this("documentbuilder_tests")
+    {
+    }
+
+    protected SeededDatabase(string databaseName) => _databaseName = databaseName;
+
     public RecordingErrorLogger ErrorLogger { get; } = new();
+    public AppConfiguration AppConfiguration { get; private set; } = null!;
     public ServiceProvider Services { get; private set; } = null!;
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
 
     public async Task InitializeAsync()
     {
-        Services = await TestEnvironment.StartDocumentBuilder("documentbuilder_tests", TestEnvironment.ExampleSeedFolder, ErrorLogger);
+        AppConfiguration = await TestEnvironment.CreateDatabase(_databaseName, TestEnvironment.ExampleSeedFolder);
+        Services = TestEnvironment.Start(AppConfiguration, ErrorLogger);
         await Get<ISeeder>().Run([Tenant]);
     }
 
@@ -93,5 +100,12 @@ public sealed class SeededDatabase : IAsyncLifetime
 
 [CollectionDefinition(nameof(SeededDatabase))]
 public class SeededDatabaseCollection : ICollectionFixture<SeededDatabase>
+{
+}
+
+/// <summary>
+/// The screens' own seeded database, so their edits leave the other tests' data alone.
+/// </summary>
+public sealed class SeededScreensDatabase() : SeededDatabase("documentbuilder_tests_screens")
 {
 }

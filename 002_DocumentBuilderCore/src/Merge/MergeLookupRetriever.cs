@@ -19,6 +19,8 @@ namespace DocumentBuilder.Core.Merge
 			_httpClientFactory = httpClientFactory;
 		}
 
+		// The awaits here do not come back to the caller's context: MergeFieldQueryBuilder waits
+		// on these tasks with .Result, which would otherwise deadlock a Blazor circuit.
 		public async Task<List<MergeFieldWithValue>> LookupAllMergeData(IEnumerable<MergeLookup>? mergeLookups)
 		{
 			var allLookupResults = new List<MergeFieldWithValue>();
@@ -33,13 +35,13 @@ namespace DocumentBuilder.Core.Merge
 							switch (mergeLookup.ContentType)
 							{
 								case "text/html":
-									var content = await GetRawHTML(mergeLookup);
+									var content = await GetRawHTML(mergeLookup).ConfigureAwait(false);
 									allLookupResults.Add(new MergeFieldWithValue() { Name = mergeLookup.RootName ?? "", Value = content });
 									break;
 
 								case "application/json":
 								default:
-									var results = await GetFullRecordFromUri(mergeLookup);
+									var results = await GetFullRecordFromUri(mergeLookup).ConfigureAwait(false);
 									allLookupResults.AddRange(results);
 									break;
 							}
@@ -63,10 +65,10 @@ namespace DocumentBuilder.Core.Merge
 			if (!string.IsNullOrEmpty(mergeLookup.BearerToken))
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", mergeLookup.BearerToken);
 
-			var response = await client.GetAsync(mergeLookup.Uri);
+			var response = await client.GetAsync(mergeLookup.Uri).ConfigureAwait(false);
 			if (response.IsSuccessStatusCode)
 			{
-				return await response.Content.ReadAsStringAsync();
+				return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 			}
 
 			return $"<div> Count not get content from '{mergeLookup.Uri}'.  Error was: '{response.StatusCode} {response.ReasonPhrase}' </div>";
@@ -82,12 +84,12 @@ namespace DocumentBuilder.Core.Merge
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", mergeLookup.BearerToken);
 			client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-			var response = await client.GetAsync(mergeLookup.Uri);
+			var response = await client.GetAsync(mergeLookup.Uri).ConfigureAwait(false);
 			if (response.IsSuccessStatusCode)
 			{
 				Dictionary<string, object>? rawRecord = null;
 
-				var result = await response.Content.ReadAsStringAsync();
+				var result = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 				if (!string.IsNullOrWhiteSpace(result) && result != "null")
 				{
 					rawRecord = result.ToFlattenedDictionary(mergeLookup.RootName);
