@@ -143,7 +143,7 @@ public class StorageTests(SeededDatabase database)
         var archived = NewTemplate("acme", isArchived: true);
         foreach (var template in new[] { acme, globex, archived }) await repository.Create(template);
 
-        Assert.Equal([acme._id, globex._id], (await repository.GetAll()).Select(t => t._id).Order());
+        Assert.Equal(new[] { acme._id, globex._id }.Order(), (await repository.GetAll()).Select(t => t._id).Order());
         Assert.Equal(acme._id, Assert.Single(await repository.GetAllByTenantCode("acme"))._id);
         Assert.NotEqual(DateTime.MinValue, (await repository.GetByID(acme._id)).DateCreated);
 
