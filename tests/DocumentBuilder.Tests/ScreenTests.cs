@@ -27,6 +27,7 @@ public class ScreenTests : BunitContext, IClassFixture<SeededScreensDatabase>
     {
         _database = database;
         JSInterop.Mode = JSRuntimeMode.Loose;
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         Services.AddSingleton(BlickConfiguration(TestEnvironment.RemoteServices + "/"));
         new DocumentBuilderBlick().ConfigureServices(Services);
         Services.AddDocumentBuilder(database.AppConfiguration, new FileHandlerConfiguration(), new RecordingErrorLogger());
