@@ -35,12 +35,12 @@ namespace TELTATRO.Data.Core
 
         protected DapperRepository(string connectionString, IErrorLogger? errorLogger, bool logErrors)
         {
-            ConnectionString = connectionString;
+            RepositoryConnectionString = connectionString;
             _errorLogger = errorLogger;
             _logErrors = logErrors;
         }
 
-        protected string ConnectionString { get; }
+        protected string RepositoryConnectionString { get; }
 
         protected abstract DbConnection CreateConnection();
 
@@ -167,7 +167,7 @@ namespace TELTATRO.Data.MySQL.Repositories
         {
         }
 
-        public MySqlConnection GetMySqlConnection() => new(ConnectionString);
+        public MySqlConnection GetMySqlConnection() => new(RepositoryConnectionString);
 
         protected override DbConnection CreateConnection() => GetMySqlConnection();
     }
@@ -187,7 +187,7 @@ namespace TELTATRO.Data.SQLServer.Repositories
         {
         }
 
-        public SqlConnection GetSqlConnection() => new(ConnectionString);
+        public SqlConnection GetSqlConnection() => new(RepositoryConnectionString);
 
         protected override DbConnection CreateConnection() => GetSqlConnection();
     }
