@@ -1,6 +1,7 @@
 using Bunit;
 using DocumentBuilder.Builder.Configuration;
 using DocumentBuilder.Builder.StartupExtensions;
+using DocumentBuilder.Core.Commands;
 using DocumentBuilder.Core.Model;
 using DocumentBuilder.Core.Model.Template;
 using DocumentBuilder.Core.Queries;
@@ -78,6 +79,7 @@ public class ScreenTests : BunitContext, IClassFixture<SeededScreensDatabase>
 
         await On(list, "button", b => b.Click(), "Edit Content");
         list.WaitForElement("#subjectInput");
+        Assert.Contains(list.FindAll("[data-copy-value]"), button => button.GetAttribute("data-copy-value") == "[[FirstName]]");
         await On(list, "#subjectInput", i => i.Change("Welcome aboard, [[FirstName]]"));
         await On(list, "#templateAddNewForm", f => f.Submit());
 
@@ -105,6 +107,17 @@ public class ScreenTests : BunitContext, IClassFixture<SeededScreensDatabase>
         await On(list, "input.e-switch", s => s.Change(true));
         list.WaitForAssertion(() => Assert.DoesNotContain("Stop Sending?", list.Markup));
         Assert.True((await Content("Welcome Email - Default")).IsEnabled);
+    }
+
+    [Fact]
+    public async Task Tags_the_template_does_not_declare_are_named_in_a_warning()
+    {
+        var welcome = await Content("Welcome Email - Default");
+        await _database.Get<ITemplateContentCommands>().Create(new TemplateContent { _id = Guid.NewGuid(), TemplateID = welcome.TemplateID, FriendlyID = "Welcome", GroupName = "warned", Subject = "Hi [[firstname]]", Content = "[[Nickname]] [[=ReplaceIfNull(Pet)]] [[nickname]]" });
+
+        var list = Render<MessageTemplateContent>(p => p.Add(c => c.TenantCode, "warned").Add(c => c.ShowUndeclaredTagWarnings, true));
+
+        list.WaitForAssertion(() => Assert.Equal("There is a problem with template: remove [[Nickname]], [[Pet]] from content.", list.Find(".templatelist-undeclared-tag-warning").TextContent));
     }
 
     [Fact]
