@@ -32,7 +32,7 @@ public class FileHandlerTests
         var handler = await StartWith(new FileHandlerConfiguration { AzureStorageConnectionString = AzuriteConnectionString, AzureStorageBlobContainerName = container, BlobPath = "acme", FilePath = "acme/letters/" });
         var withoutFolder = new AzureBlobStorageFileHandler(new FileHandlerConfiguration { AzureStorageConnectionString = AzuriteConnectionString, AzureStorageBlobContainerName = container }, _errorLogger);
 
-        Assert.NotNull(await handler.UploadToProvider("acme", "a.html", Bytes(10)));
+        Assert.EndsWith($"/{container}/letters/a.html", await handler.UploadToProvider("acme", "a.html", Bytes(10)));
         Assert.NotNull(await withoutFolder.UploadToProvider("acme", "b.html", Bytes(10)));
         var closedStream = Bytes(10);
         closedStream.Dispose();

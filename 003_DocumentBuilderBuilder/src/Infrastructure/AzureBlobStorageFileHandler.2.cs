@@ -49,7 +49,7 @@ namespace DocumentBuilder.Builder.Infrastructure
                 var blobClient = _containerClient.GetBlobClient(blobName);
                 // Passing true overwrites an existing blob of the same name.
                 var uploadResponse = await blobClient.UploadAsync(fileContent, true);
-                string returnUri = uploadResponse.Value.ToString();
+                string returnUri = blobClient.Uri.AbsoluteUri;
                 return returnUri;
             }
             catch (Exception ex)

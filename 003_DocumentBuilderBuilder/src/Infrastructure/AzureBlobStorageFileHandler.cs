@@ -48,9 +48,10 @@ namespace DocumentBuilder.Builder.Infrastructure
 
             var remainder = filePath.Trim();
             // The prefix is matched case-insensitively after trailing slashes are trimmed, e.g.
-            // blobPath 'tenant/' and FilePath 'tenant/letters/' give 'letters'. A FilePath with a
-            // leading '/' never matches, so it is kept whole.
-            if (!string.IsNullOrWhiteSpace(blobPath) && remainder.StartsWith(blobPath.Trim().TrimEnd('/'), StringComparison.OrdinalIgnoreCase))
+            // blobPath 'tenant/' and FilePath 'tenant/letters/' give 'letters'. Only a whole folder
+            // name matches, so 'tenantletters' is kept whole, as is a FilePath with a leading '/'.
+            if (!string.IsNullOrWhiteSpace(blobPath) && (remainder.Equals(blobPath.Trim().TrimEnd('/'), StringComparison.OrdinalIgnoreCase)
+                || remainder.StartsWith(blobPath.Trim().TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase)))
             {
                 remainder = remainder.Substring(blobPath.Trim().TrimEnd('/').Length);
             }
@@ -82,9 +83,9 @@ namespace DocumentBuilder.Builder.Infrastructure
                 // tenant 'T1', the name is 'T1/a.pdf'.
                 var blobPath = (_publishFolder ?? tenantCode) + "/" + filePath;
                 var client = _containerClient.GetBlobClient(blobPath);
-                // An existing blob with the same name is replaced. The result is the content
-                // info's text form, not a URL.
-                result = (await client.UploadAsync(fileContent, overwrite: true)).Value.ToString();
+                // An existing blob with the same name is replaced. The result is the blob's URI.
+                await client.UploadAsync(fileContent, overwrite: true);
+                result = client.Uri.AbsoluteUri;
             }
             catch (Exception ex)
             {

@@ -148,11 +148,18 @@ namespace DocumentBuilder.Builder.Infrastructure
                 ShareFileClient oldFile = directory.GetFileClient(oldFilePath);
                 ShareFileClient newFile = directory.GetFileClient(newFilePath);
 
-                // Copies with the source's file permissions; the delete runs as soon as the copy
-                // is started, without waiting for it to finish.
+                // Copies with the source's file permissions; the delete runs once the copy has
+                // succeeded.
                 var copyResponse = await newFile.StartCopyAsync(oldFile.Uri,
                    new ShareFileCopyOptions { FilePermissionCopyMode = PermissionCopyMode.Source });
-                copyResponse.GetRawResponse();
+                var copyStatus = copyResponse.Value.CopyStatus;
+                while (copyStatus == CopyStatus.Pending)
+                {
+                    await Task.Delay(1000);
+                    copyStatus = (await newFile.GetPropertiesAsync()).Value.CopyStatus;
+                }
+                if (copyStatus != CopyStatus.Success)
+                    throw new InvalidOperationException($"Copying '{oldFilePath}' to '{newFilePath}' ended as {copyStatus}.");
                 await oldFile.DeleteAsync();
             }
             catch (Exception ex)

@@ -198,11 +198,21 @@ namespace DocumentBuilder.Builder.Infrastructure
                 ShareDirectoryClient directory = share.GetDirectoryClient(tenantCode);
 
                 // The rename is a server-side copy that keeps the source permissions, followed by
-                // deleting the original.
+                // deleting the original once the copy has succeeded.
                 ShareFileClient oldFile = directory.GetFileClient(sourceFile);
+                ShareFileClient newFile = directory.GetFileClient(destFile);
 
                 //copy old file to new file name
-                Response copyResponse = (await directory.GetFileClient(destFile).StartCopyAsync(oldFile.Uri, new ShareFileCopyOptions { FilePermissionCopyMode = PermissionCopyMode.Source })).GetRawResponse();
+                CopyStatus copyStatus = (await newFile.StartCopyAsync(oldFile.Uri, new ShareFileCopyOptions { FilePermissionCopyMode = PermissionCopyMode.Source })).Value.CopyStatus;
+                while (copyStatus == CopyStatus.Pending)
+                {
+                    await Task.Delay(1000);
+                    copyStatus = (await newFile.GetPropertiesAsync()).Value.CopyStatus;
+                }
+                if (copyStatus != CopyStatus.Success)
+                {
+                    throw new InvalidOperationException($"Copying '{sourceFile}' to '{destFile}' ended as {copyStatus}.");
+                }
 
                 //delete old file
                 await oldFile.DeleteAsync();
