@@ -33,13 +33,13 @@ namespace DocumentBuilder.Data.Queries.MySQL
 		{
 			_connectionString = connectionString;
 			// Sets a process-wide mapper, so the last constructed store decides table names for
-			// every generic row type; a non-generic type returns null.
+			// every generic row type; a non-generic type keeps its own plural name.
 			SqlMapperExtensions.TableNameMapper = (type) =>
 			{
 				if (type.IsGenericType)
 					return type.GetGenericArguments()[0].Name.Pluralize();
 				else
-					return null;
+					return type.Name.Pluralize();
 			};
             SqlMapper.AddTypeHandler(typeof(TEntity), new JsonTypeHandler());
         }
@@ -89,8 +89,8 @@ namespace DocumentBuilder.Data.Queries.MySQL
 
 			var result = await connection.GetAsync<GenericDocumentTable<TEntity>>(id);
 
-			// Throws NullReferenceException when no row has this id, because result is null.
-			return result.Document;
+			// No row with this id gives null.
+			return result?.Document;
 		}
 
 		public async Task<IEnumerable<TEntity>> GetAll()

@@ -23,8 +23,8 @@ namespace DocumentBuilder.Data.Queries.SQL
 		{
 			_connectionString = connectionString;
 			// Sets a process-wide mapper, so the last constructed store decides table names for
-			// every generic row type; a non-generic type returns null.
-			SqlMapperExtensions.TableNameMapper = (type) => type.IsGenericType ? type.GetGenericArguments()[0].Name.Pluralize() : null;
+			// every generic row type; a non-generic type keeps its own plural name.
+			SqlMapperExtensions.TableNameMapper = (type) => type.IsGenericType ? type.GetGenericArguments()[0].Name.Pluralize() : type.Name.Pluralize();
 			// Registering the entity type with the JSON handler lets the Document column be
 			// written and read as serialized JSON.
 			SqlMapper.AddTypeHandler(typeof(TEntity), new JsonTypeHandler());
@@ -75,8 +75,8 @@ namespace DocumentBuilder.Data.Queries.SQL
 
 			var result = await connection.GetAsync<GenericDocumentTable<TEntity>>(id);
 
-			// Throws NullReferenceException when no row has this id, because result is null.
-			return result.Document;
+			// No row with this id gives null.
+			return result?.Document;
 		}
 
 		public async Task<IEnumerable<TEntity>> GetAll()

@@ -46,10 +46,11 @@ namespace DocumentBuilder.Data.Queries.SQL
 			await using var connection =
 				new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
 
+			// Group is inside the JSON document, so it is filtered in memory.
 			var templateContents = 
-				await connection.QueryAsync<TemplateContent>($"select * from {TableName} where Group=@groupName", new { groupName });
+				await connection.QueryAsync<GenericDocumentTable<TemplateContent>>($"select * from {TableName}");
 
-			return templateContents;
+			return templateContents.Where(result => result.Document.Group == groupName).Select(result => result.Document);
 
 		}
 

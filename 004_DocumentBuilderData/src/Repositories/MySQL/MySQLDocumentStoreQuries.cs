@@ -52,8 +52,8 @@ namespace DocumentBuilder.Data.Repositories.MySQL
             _connectionString = connectionString;
             // This replaces a process-wide mapper on every construction. Generic wrapper types map
             // to their argument's plural name, for example GenericDocumentTable<EmailTemplate>
-            // maps to EmailTemplates. Other types return null and fall back to the library's own
-            // naming.
+            // maps to EmailTemplates. Other types keep their own plural name, e.g. EmailTemplate
+            // maps to EmailTemplates.
             SqlMapperExtensions.TableNameMapper = (Type type) =>
             {
                 if (type.IsGenericType) // wrapper class GenericDocumentTable<T>
@@ -61,7 +61,7 @@ namespace DocumentBuilder.Data.Repositories.MySQL
                     var tableName = type.GetGenericArguments()[0].Name.Pluralize();
                     return tableName;
                 }
-                return null;
+                return type.Name.Pluralize();
             };
 
             // deserializes Document Column to TEntity Type (e.g. EmailTemplate)
@@ -111,14 +111,13 @@ namespace DocumentBuilder.Data.Repositories.MySQL
         }
 
         /// <summary>
-        /// GetAsync returns null for an unknown id, so reading Document then throws a
-        /// NullReferenceException instead of returning null.
+        /// GetAsync returns null for an unknown id, and so does this.
         /// </summary>
         public async Task<TEntity> GetByID(Guid id)
         {
             await using var connection = GetMySqlConnection();
             var result = await connection.GetAsync<GenericDocumentTable<TEntity>>(id);
-            return result.Document;
+            return result?.Document;
         }
 
         public async Task<IEnumerable<TEntity>> GetAll()

@@ -35,8 +35,9 @@ namespace DocumentBuilder.Data.Repositories.MySQL
         public async Task<IEnumerable<TemplateContent>> GetByGroup(string groupName)
         {
             await using var connection = GetMySqlConnection();
-            // Group is a reserved word in MySQL, and here it is used unquoted as a column name.
-            return await connection.QueryAsync<TemplateContent>($"select * from {TableName} where Group=@groupName", new { groupName });
+            // Group lives inside the JSON document, so it is compared in memory.
+            var results = await connection.QueryAsync<GenericDocumentTable<TemplateContent>>($"select * from {TableName}");
+            return results.Select(result => result.Document).Where(document => document.Group == groupName);
         }
 
         public override Task AddMany(IEnumerable<TemplateContent> items)

@@ -29,11 +29,11 @@ namespace DocumentBuilder.Data.Repositories.SQL
             _connectionString = connectionString;
             // This mapper is static and shared process-wide, so each repository constructed
             // replaces the one set by the last; a generic wrapper maps to its first type
-            // argument's plural name.
+            // argument's plural name, and any other type to its own plural name.
             SqlMapperExtensions.TableNameMapper = type =>
                             type.IsGenericType
                             ? type.GetGenericArguments()[0].Name.Pluralize()
-                            : null;
+                            : type.Name.Pluralize();
             // Registers JSON handling for the entity type so the Document column is serialised on
             // write and parsed on read.
             SqlMapper.AddTypeHandler(typeof(TEntity), new JsonTypeHandler());
@@ -77,7 +77,7 @@ namespace DocumentBuilder.Data.Repositories.SQL
         {
             await using var connection = new SqlConnection(_connectionString);
             var result = await connection.GetAsync<GenericDocumentTable<TEntity>>(id);
-            return result.Document;
+            return result?.Document;
         }
 
         public async Task<IEnumerable<TEntity>> GetAll()

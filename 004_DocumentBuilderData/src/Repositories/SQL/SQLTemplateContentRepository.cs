@@ -39,7 +39,9 @@ namespace DocumentBuilder.Data.Repositories.SQL
         public async Task<IEnumerable<TemplateContent>> GetByGroup(string groupName)
         {
             await using var connection = new SqlConnection(_connectionString);
-            return await connection.QueryAsync<TemplateContent>($"select * from {TableName} where Group=@groupName", new { groupName });
+            // Group is inside the JSON, so it is matched in memory.
+            var templateContents = await connection.QueryAsync<GenericDocumentTable<TemplateContent>>($"select * from {TableName}");
+            return templateContents.Where(result => result.Document.Group == groupName).Select(result => result.Document);
         }
 
 		public override Task AddMany(IEnumerable<TemplateContent> items)
