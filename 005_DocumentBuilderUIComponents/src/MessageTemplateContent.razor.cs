@@ -29,7 +29,7 @@ namespace DocumentBuilder.UI.Components;
 /// <summary>
 /// Master list of all the various <see cref="TemplateContentWithTemplate"/>s.
 /// </summary>
-public class MessageTemplateContent : ComponentBase
+public class MessageTemplateContent : ComponentBase, IAsyncDisposable
 {
     [Parameter] public string TenantCode { get; set; }
 
@@ -312,6 +312,7 @@ public class MessageTemplateContent : ComponentBase
         builder.OpenElement(14, "tbody");
 
         string previousCategory = null;
+        bool isFirstRow = true;
         // Computed once per render, since the column set cannot change within one render.
         int columnCount = ComputeColumnCount();
 
@@ -323,15 +324,16 @@ public class MessageTemplateContent : ComponentBase
 
             // A header is emitted whenever the category differs from the previous row, using an
             // ordinal, case-sensitive comparison. Rows are not sorted here, so a category split
-            // across the list gets more than one header. For a first row with a null category, the
-            // comparison with the starting null is equal, so no "Uncategorized" header appears.
-            if (GroupByCategory && !string.Equals(category, previousCategory, StringComparison.Ordinal))
+            // across the list gets more than one header. The first row always gets one, "Uncategorized"
+            // for a null category.
+            if (GroupByCategory && (isFirstRow || !string.Equals(category, previousCategory, StringComparison.Ordinal)))
             {
                 builder.OpenRegion(15);
                 RenderCategoryHeader(builder, category, accentColor, columnCount);
                 builder.CloseRegion();
                 previousCategory = category;
             }
+            isFirstRow = false;
 
             builder.OpenRegion(16);
             RenderTemplateRow(builder, row, accentColor);
@@ -1204,7 +1206,8 @@ public class MessageTemplateContent : ComponentBase
 
             await TemplateContentWithTemplateCommands.Update(CurrentTemplateContent);
             // The dialog stays open when the update throws, so the user can retry, and the error
-            // shows inside the form.
+            // shows inside the form until a save succeeds.
+            errorMessage = null;
             _showMessageTemplateContentDialog = false;
             await _editContentDialog.HideAsync();
         }
@@ -1246,6 +1249,7 @@ public class MessageTemplateContent : ComponentBase
 
     private async Task InitializeJsModule()
     {
+        await DisposeJsModule();
         componentHelpersJsModule = new JsModules.ComponentHelpersJsModule(JSRuntime);
         await componentHelpersJsModule.LoadJsModule();
     }
@@ -1264,6 +1268,8 @@ public class MessageTemplateContent : ComponentBase
             //Will get this error regularly so just catch and clear out
         }
     }
+
+    public async ValueTask DisposeAsync() => await DisposeJsModule();
 
     /// <summary>
     /// Formats merge field to have brackets on both sides

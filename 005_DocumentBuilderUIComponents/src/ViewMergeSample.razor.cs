@@ -33,6 +33,7 @@ public class ViewMergeSample : ComponentBase
     private string? _subject;
     private string? _content;
     private string? _yamlData;
+    private (Guid, string?, string?) _loadedParameters;
     protected string? errorMessage;
 
     protected string errorMessageCSS =>
@@ -104,12 +105,15 @@ public class ViewMergeSample : ComponentBase
 
     /// <summary>
     /// Loading runs after the first render, so the empty frame shows first and the data fills in
-    /// once the query returns.
+    /// once the query returns. It runs again when the page hands in other parameters.
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (firstRender)
+        if (firstRender || _loadedParameters != (TemplateContentID, SampleDataStoreName, Group))
         {
+            _loadedParameters = (TemplateContentID, SampleDataStoreName, Group);
+            _yamlData = null;
+            errorMessage = null;
             try
             {
                 var sample = await MergeSampleQueries.GetMergeSampleDocumentResult(

@@ -80,10 +80,14 @@ public class ScreenTests : BunitContext, IClassFixture<SeededScreensDatabase>
         await On(list, "button", b => b.Click(), "Edit Content");
         list.WaitForElement("#subjectInput");
         Assert.Contains(list.FindAll("[data-copy-value]"), button => button.GetAttribute("data-copy-value") == "[[FirstName]]");
+        await On(list, "#subjectInput", i => i.Change(new string('x', 1001)));
+        await On(list, "#templateAddNewForm", f => f.Submit());
+        list.WaitForElement(".alert-danger");
         await On(list, "#subjectInput", i => i.Change("Welcome aboard, [[FirstName]]"));
         await On(list, "#templateAddNewForm", f => f.Submit());
 
         list.WaitForAssertion(() => Assert.Empty(list.FindAll("#templateAddNewForm")));
+        Assert.Empty(list.FindAll(".alert-danger"));
         var stored = await Content("Welcome Email - Default");
         Assert.Equal(("Welcome aboard, [[FirstName]]", "Unknown User"), (stored.Subject, stored.UpdatedBy));
     }
@@ -133,6 +137,9 @@ public class ScreenTests : BunitContext, IClassFixture<SeededScreensDatabase>
         var yaml = page.Find(".e-acrdn-content").TextContent;
         Assert.Contains("Company Name: Acme & Sons", yaml);
         Assert.DoesNotContain("acme-sample", yaml);
+
+        Services.GetRequiredService<NavigationManager>().NavigateTo($"/document-builder/view-merge?templateContentID={(await Content("Welcome Email - Default"))._id}&group=acme");
+        page.WaitForAssertion(() => Assert.StartsWith("Subject: Welcome", page.Find(".row").TextContent));
     }
 
     [Fact]
@@ -184,16 +191,16 @@ public class ScreenTests : BunitContext, IClassFixture<SeededScreensDatabase>
     {
         var component = Render<QueryComponent>().Instance;
         var navigation = Services.GetRequiredService<NavigationManager>();
-        navigation.NavigateTo("/list?page=3&Q=a%20b&NotMarked=x");
+        navigation.NavigateTo("/list?page=3&Q=a%20b&NotMarked=x&size=5");
 
         component.SetParametersFromQueryString(navigation);
-        var read = (component.Page, component.Search, component.NotMarked);
+        var read = (component.Page, component.Search, component.NotMarked, component.Size);
         component.Page = 4;
         component.Search = null;
         component.UpdateQueryString(navigation);
 
-        Assert.Equal((3, "a b", (string?)null), read);
-        Assert.Equal("http://localhost/list?page=4&NotMarked=x", navigation.Uri);
+        Assert.Equal((3, "a b", (string?)null, (int?)5), read);
+        Assert.Equal("http://localhost/list?page=4&NotMarked=x&size=5", navigation.Uri);
     }
 
     private sealed class QueryComponent : ComponentBase
@@ -205,5 +212,8 @@ public class ScreenTests : BunitContext, IClassFixture<SeededScreensDatabase>
         public string? Search { get; set; }
 
         public string? NotMarked { get; set; }
+
+        [QueryStringParameter]
+        public int? Size { get; set; }
     }
 }

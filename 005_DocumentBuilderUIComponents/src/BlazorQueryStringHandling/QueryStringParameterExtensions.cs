@@ -122,8 +122,8 @@ public static class QueryStringParameterExtensions
     private static object ConvertValue(StringValues value, Type type)
     {
         // Invariant culture keeps numbers and dates independent of the server's locale, e.g. "1.5"
-        // reads as 1.5 everywhere.
-        return Convert.ChangeType(value[0]!, type, CultureInfo.InvariantCulture);
+        // reads as 1.5 everywhere. A nullable property takes its underlying type.
+        return Convert.ChangeType(value[0]!, Nullable.GetUnderlyingType(type) ?? type, CultureInfo.InvariantCulture);
     }
 
     private static string ConvertToString(object value)
