@@ -34,13 +34,13 @@ namespace DocumentBuilder.Core
             if (reader == null)
                 throw new ArgumentNullException(nameof(reader));
 
-            // The value is read as a string token, so the JSON arrives as text and not as a nested
-            // object.
-            var jsonString = reader.ReadAsString();
+            // The reader is already on the value, a string token, so the JSON arrives as text and
+            // not as a nested object.
+            var jsonString = reader.Value?.ToString();
 
             if (string.IsNullOrEmpty(jsonString))
             {
-                throw new Exception("JsonStringToTypeConverter: jsonString value was null or empty.  objectType = '" + objectType?.GetType().FullName + "'");
+                throw new Exception("JsonStringToTypeConverter: jsonString value was null or empty.  objectType = '" + objectType?.FullName + "'");
             }
 
             T result;

@@ -36,8 +36,9 @@ namespace DocumentBuilder.Core
                 throw new ArgumentNullException("reader");
             }
 
-            // Advances the reader. A null or empty value throws instead of returning default.
-            var jsonString = reader.ReadAsString();
+            // The reader is already on the value. A null or empty value throws instead of returning
+            // default.
+            var jsonString = reader.Value?.ToString();
             if (string.IsNullOrEmpty(jsonString))
             {
                 throw new Exception("JsonStringToTypeConverter: jsonString value was null or empty.  objectType = '" + objectType?.FullName + "'");

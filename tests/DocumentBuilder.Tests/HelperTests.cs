@@ -25,7 +25,7 @@ public class HelperTests
     public void TempJsonStringToTypeConverter_lists_the_keys_and_reads_json_held_in_a_string()
     {
         var converter = new TempJsonStringToTypeConverter<Sample>();
-        Sample Read(string json) => converter.ReadJson(new JsonTextReader(new StringReader(json)), typeof(Sample), null, false, JsonSerializer.CreateDefault());
+        Sample Read(string json) => JsonConvert.DeserializeObject<Sample[]>($"[{json}]", converter)![0];
 
         Assert.Equal("""{"Keys":["Name","Type"],"Name":"Ada","Type":2}""", JsonConvert.SerializeObject(new Sample("Ada", MergeType.Text), converter));
         Assert.Equal(new Sample("Ada", MergeType.Text), Read(JsonConvert.ToString("""{"Name":"Ada","Type":2}""")));

@@ -17,16 +17,17 @@ public class MergeTests(SeededDatabase database)
     [Fact]
     public async Task PerformMerge_fills_escapes_replaces_nulls_and_strips_unresolved_tokens()
     {
-        var letter = Letter("For [[Name]]", "<p>[[name]] of [[=ReplaceIfNull(City)]][[Unknown]]</p>",
+        var letter = Letter("For [[Name]]", "<p>[[name]] of [[=ReplaceIfNull(City)]] in [[=ReplaceIfNull(Country)]][[Unknown]]</p>",
             new MergeField { FriendlyName = "Name", FullyQualifiedName = "Customer.Name" },
-            new MergeField { FriendlyName = "City", FullyQualifiedName = "City", ReplaceIfNull = "your town" });
+            new MergeField { FriendlyName = "City", FullyQualifiedName = "City", ReplaceIfNull = "your town" },
+            new MergeField { FriendlyName = "Country", FullyQualifiedName = "Country", ReplaceIfNull = "your land" });
 
         var result = await database.Get<BuilderCommands>().PerformMerge(letter, null,
             [new MergeFieldWithValue { Name = "Customer.Name", Value = "Tom & <Jerry>" }, new MergeFieldWithValue { Name = "City", Value = "" }],
             CommonMergeValueTransformers.MergeValueTransformersForHTML);
 
         Assert.Equal("For Tom &amp; &lt;Jerry&gt;", result!.Subject);
-        Assert.Equal("<p>Tom &amp; &lt;Jerry&gt; of your town</p>", result.Content);
+        Assert.Equal("<p>Tom &amp; &lt;Jerry&gt; of your town in your land</p>", result.Content);
         Assert.Equal("Tom & <Jerry>", result.MergeSourceData!["Customer.Name"]);
     }
 }

@@ -22,6 +22,29 @@ public class SeederTests(SeededDatabase database)
     }
 
     [Fact]
+    public async Task Seeding_again_updates_each_wildcard_content_of_a_template()
+    {
+        var seedFolder = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(seedFolder, "TemplateContents"));
+        var id = Guid.NewGuid();
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(seedFolder, "Templates")).FullName, "notice.json"), $$"""{ "_id": "{{id}}", "TemplateName": "Notice", "UpdatedBy": "dev" }""");
+        void WriteSeed(string version)
+        {
+            foreach (var part in new[] { "short", "long" })
+                File.WriteAllText(Path.Combine(seedFolder, "TemplateContents", $"notice-{part}.json"), $$"""{ "TemplateID": "{{id}}", "GroupName": "*", "Content": "{{version}} {{part}}", "UpdatedBy": "dev" }""");
+        }
+        await using var services = TestEnvironment.Start(await TestEnvironment.CreateDatabase("documentbuilder_tests_wildcards", seedFolder), new RecordingErrorLogger());
+
+        WriteSeed("v1");
+        await services.GetRequiredService<ISeeder>().Run(["t"]);
+        WriteSeed("v2");
+        await services.GetRequiredService<ISeeder>().Run(["t"]);
+
+        var contents = (await services.GetRequiredService<ITemplateContentQueries>().GetAll()).Select(c => $"{c.FriendlyID}: {c.Content}").Order();
+        Assert.Equal(["Notice - Long: v2 long", "Notice - Short: v2 short"], contents);
+    }
+
+    [Fact]
     public async Task Seeding_again_updates_only_what_the_UpdatedBy_rules_allow()
     {
         var seedFolder = Directory.CreateTempSubdirectory().FullName;

@@ -44,5 +44,5 @@ public static class JsonExtensions
             ? default
             : JsonConvert.DeserializeObject<T>(source, jsonConverter);
 
-    public static bool JsonEquals<T>(this T original, T other) => ToJson(original).Equals(ToJson(other));
+    public static bool JsonEquals<T>(this T original, T other) => Equals(ToJson(original), ToJson(other));
 }

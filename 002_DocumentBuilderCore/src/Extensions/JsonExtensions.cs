@@ -79,7 +79,7 @@ namespace DocumentBuilder.Core.Extensions
 
         public static bool JsonEquals<T>(this T original, T other)
         {
-            return original.ToJson().Equals(other.ToJson());
+            return Equals(original.ToJson(), other.ToJson());
         }
     }
 }

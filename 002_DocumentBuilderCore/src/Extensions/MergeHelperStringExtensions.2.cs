@@ -27,6 +27,7 @@ namespace DocumentBuilder.Core.Extensions
             if (nestedJson.StartsWith("[") && nestedJson.EndsWith("]"))
             {
                 var jsonArray = JArray.Parse(nestedJson);
+                if (jsonArray.Count == 0) return new Dictionary<string, object>();
                 jObject = JObject.Parse(jsonArray[0].ToString());
             }
             else
@@ -66,11 +67,9 @@ namespace DocumentBuilder.Core.Extensions
             string? replaceIfNullToCheck = mergeFieldToCheck.FullyQualifiedName.Replace(DocumentBuilderConfiguration.PreDelimeter, "").Replace(DocumentBuilderConfiguration.PostDelimeter, "");
             
             var mergeFieldWithValue = mergeFieldsWithValues?.FirstOrDefault(n => n.Name == replaceIfNullToCheck);
-            if (mergeFieldWithValue is not null)
-            {
-                var replaceIfNull = (string.IsNullOrEmpty(mergeFieldWithValue.Value)) ? mergeFieldToCheck.ReplaceIfNull : "";
-                str = str.Replace(toFind, replaceIfNull);
-            }
+            // A field that is not supplied at all counts as null too.
+            var replaceIfNull = (string.IsNullOrEmpty(mergeFieldWithValue?.Value)) ? mergeFieldToCheck.ReplaceIfNull : "";
+            str = str.Replace(toFind, replaceIfNull);
             
             return str;
         }

@@ -16,7 +16,11 @@ namespace DocumentBuilder.Core.Extensions
 
             JObject jobject;
             if (nestedJson.StartsWith("[") && nestedJson.EndsWith("]"))
-                jobject = JObject.Parse(JArray.Parse(nestedJson)[0].ToString());
+            {
+                var jsonArray = JArray.Parse(nestedJson);
+                if (jsonArray.Count == 0) return new Dictionary<string, object>();
+                jobject = JObject.Parse(jsonArray[0].ToString());
+            }
             else
                 jobject = JObject.Parse(nestedJson);
 
@@ -54,11 +58,9 @@ namespace DocumentBuilder.Core.Extensions
                 ? mergeFieldsWithValues.FirstOrDefault(n => n.Name == fullyQualifiedFieldName)
                 : null;
 
-            if (replaceFieldValue != null)
-            {
-                var newReplaceValue = string.IsNullOrEmpty(replaceFieldValue.Value) ? mergeFieldToCheck.ReplaceIfNull : "";
-                str = str.Replace(originalMergeFieldWithNullableHandling, newReplaceValue);
-            }
+            // A field that is not supplied at all counts as null too.
+            var newReplaceValue = string.IsNullOrEmpty(replaceFieldValue?.Value) ? mergeFieldToCheck.ReplaceIfNull : "";
+            str = str.Replace(originalMergeFieldWithNullableHandling, newReplaceValue);
 
             return str;
         }

@@ -68,9 +68,9 @@ namespace DocumentBuilder.Core.Merge
                 var innerMatch = ReplaceIfNullInnerRegex.Match(inner);
                 if (innerMatch.Success)
                 {
-                    // The whole parenthesised text is returned, fallback included, so
-                    // "[[=ReplaceIfNull(Name,Guest)]]" yields "Name,Guest".
-                    return innerMatch.Groups[1].Value.Trim();
+                    // The fallback after the comma is dropped, so "[[=ReplaceIfNull(Name,Guest)]]"
+                    // yields "Name".
+                    return innerMatch.Groups[1].Value.Split(',')[0].Trim();
                 }
                 return null;
             }

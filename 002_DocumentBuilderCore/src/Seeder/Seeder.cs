@@ -116,9 +116,11 @@ class Seeder : ISeeder
                     // Trimmed so that " abc" matches a stored group "abc".
                     var code = tenantCode?.Trim();
 
+                    // Several seed contents of one template are told apart by their FriendlyID.
                     var existingTemplateContent = existingTemplateContents.FirstOrDefault(x =>
                                                                                               x != null &&
                                                                                               x.TemplateID == seedTemplateContent.TemplateID &&
+                                                                                              x.FriendlyID == seedTemplateContent.FriendlyID &&
                                                                                               x.GroupName == code);
 
                     if (existingTemplateContent == null)

@@ -42,7 +42,7 @@ namespace System
         {
             // Compares with Equals on the boxed struct, so any value equal to the disallowed one
             // throws.
-            if (value.Equals(notAllowedValue)) throw new ArgumentException(argument, message);
+            if (value.Equals(notAllowedValue)) throw new ArgumentException(message, argument);
         }
 
     }

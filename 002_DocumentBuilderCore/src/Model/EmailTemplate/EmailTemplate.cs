@@ -32,8 +32,7 @@ namespace DocumentBuilder.Core.Model.EmailTemplate
         public DateTime DateUpdated { get; set; }
         /// <summary>
         /// Copies every field; the strings get new instances, so the clone shares no string
-        /// references with the original. new string throws on a null field, so TenantCode and the
-        /// other strings must be set before cloning.
+        /// references with the original. A null TenantCode stays null.
         /// </summary>
         public EmailTemplate Clone()
         {
@@ -41,7 +40,7 @@ namespace DocumentBuilder.Core.Model.EmailTemplate
             clone.TemplateName = new string(this.TemplateName);
             clone.TemplateSubject = new string(this.TemplateSubject);
             clone.TemplateContent = new string(this.TemplateContent);
-            clone.TenantCode = new string(this.TenantCode);
+            clone.TenantCode = this.TenantCode is null ? null : new string(this.TenantCode);
             clone.DateCreated = this.DateCreated;
             clone.DateUpdated = this.DateUpdated;
             return clone;
