@@ -50,8 +50,7 @@ namespace DocumentBuilder.Builder.Infrastructure
             // The prefix is matched case-insensitively after trailing slashes are trimmed, e.g.
             // blobPath 'tenant/' and FilePath 'tenant/letters/' give 'letters'. Only a whole folder
             // name matches, so 'tenantletters' is kept whole, as is a FilePath with a leading '/'.
-            if (!string.IsNullOrWhiteSpace(blobPath) && (remainder.Equals(blobPath.Trim().TrimEnd('/'), StringComparison.OrdinalIgnoreCase)
-                || remainder.StartsWith(blobPath.Trim().TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase)))
+            if (!string.IsNullOrWhiteSpace(blobPath) && (remainder + "/").StartsWith(blobPath.Trim().TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
             {
                 remainder = remainder.Substring(blobPath.Trim().TrimEnd('/').Length);
             }
