@@ -108,8 +108,9 @@ public class ScreenTests : BunitContext, IClassFixture<SeededScreensDatabase>
         list.WaitForAssertion(() => Assert.Contains("Saved", list.Markup));
         Assert.False((await Content("Welcome Email - Default")).IsEnabled);
 
-        await On(list, "input.e-switch", s => s.Change(true));
-        list.WaitForAssertion(() => Assert.DoesNotContain("Stop Sending?", list.Markup));
+        // Awaited through to the end of the save, which runs without a dialog.
+        await list.Find("input.e-switch").ChangeAsync(new ChangeEventArgs { Value = true });
+        Assert.DoesNotContain("Stop Sending?", list.Markup);
         Assert.True((await Content("Welcome Email - Default")).IsEnabled);
     }
 
