@@ -43,11 +43,7 @@ namespace DocumentBuilder.Data.Queries.MySQL
         public async Task<IEnumerable<TemplateContent>> GetByGroup(string groupName)
         {
             // Group lives inside the JSON document, so it is matched in memory.
-            string sql = $"select * from {TableName}";
-
-            await using var connection = GetMySqlConnection();
-            var results = await connection.QueryAsync<GenericDocumentTable<TemplateContent>>(sql);
-            return results.Select(result => result.Document).Where(document => document.Group == groupName);
+            return (await GetAll()).Where(document => document.Group == groupName);
         }
 
         public override Task AddMany(IEnumerable<TemplateContent> items)

@@ -43,14 +43,8 @@ namespace DocumentBuilder.Data.Queries.SQL
 
 		public async Task<IEnumerable<TemplateContent>> GetByGroup(string groupName)
 		{
-			await using var connection =
-				new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
-
 			// Group is inside the JSON document, so it is filtered in memory.
-			var templateContents = 
-				await connection.QueryAsync<GenericDocumentTable<TemplateContent>>($"select * from {TableName}");
-
-			return templateContents.Where(result => result.Document.Group == groupName).Select(result => result.Document);
+			return (await GetAll()).Where(document => document.Group == groupName);
 
 		}
 

@@ -34,10 +34,8 @@ namespace DocumentBuilder.Data.Repositories.MySQL
 
         public async Task<IEnumerable<TemplateContent>> GetByGroup(string groupName)
         {
-            await using var connection = GetMySqlConnection();
             // Group lives inside the JSON document, so it is compared in memory.
-            var results = await connection.QueryAsync<GenericDocumentTable<TemplateContent>>($"select * from {TableName}");
-            return results.Select(result => result.Document).Where(document => document.Group == groupName);
+            return (await GetAll()).Where(document => document.Group == groupName);
         }
 
         public override Task AddMany(IEnumerable<TemplateContent> items)

@@ -38,10 +38,8 @@ namespace DocumentBuilder.Data.Repositories.SQL
 
         public async Task<IEnumerable<TemplateContent>> GetByGroup(string groupName)
         {
-            await using var connection = new SqlConnection(_connectionString);
             // Group is inside the JSON, so it is matched in memory.
-            var templateContents = await connection.QueryAsync<GenericDocumentTable<TemplateContent>>($"select * from {TableName}");
-            return templateContents.Where(result => result.Document.Group == groupName).Select(result => result.Document);
+            return (await GetAll()).Where(document => document.Group == groupName);
         }
 
 		public override Task AddMany(IEnumerable<TemplateContent> items)
