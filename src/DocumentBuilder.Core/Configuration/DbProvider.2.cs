@@ -1,8 +1,0 @@
-namespace DocumentBuilder.Core.Configuration
-{
-    public enum DbProvider
-    {
-        MySQL,
-        MSSQL
-    }
-}
