@@ -1,7 +1,6 @@
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
 using TELTATRO.Common.Logging;
-using DocumentBuilder.Builder.Infrastructure;
 using DocumentBuilder.Core;
 using System;
 using System.IO;
@@ -48,9 +47,8 @@ namespace DocumentBuilder.Builder.Infrastructure
                 
                 var blobClient = _containerClient.GetBlobClient(blobName);
                 // Passing true overwrites an existing blob of the same name.
-                var uploadResponse = await blobClient.UploadAsync(fileContent, true);
-                string returnUri = blobClient.Uri.AbsoluteUri;
-                return returnUri;
+                await blobClient.UploadAsync(fileContent, true);
+                return blobClient.Uri.AbsoluteUri;
             }
             catch (Exception ex)
             {

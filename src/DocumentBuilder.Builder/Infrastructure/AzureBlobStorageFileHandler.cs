@@ -36,8 +36,8 @@ namespace DocumentBuilder.Builder.Infrastructure
         }
 
         /// <summary>
-        /// Derives the subfolder under the tenant blob path from the user-friendly FilePath tokens,
-        /// e.g. blobPath 'tenantcode' + FilePath '/safeguarding' → 'safeguarding'.
+        /// Derives the publish folder from FilePath less a leading BlobPath folder, e.g. blobPath
+        /// 'tenantcode' + FilePath '/safeguarding' → 'safeguarding'.
         /// </summary>
         public static string? ResolvePublishFolder(string? blobPath, string? filePath)
         {
@@ -80,8 +80,8 @@ namespace DocumentBuilder.Builder.Infrastructure
             {
                 // E.g. folder 'letters' and 'a.pdf' give 'letters/a.pdf'. With no folder and
                 // tenant 'T1', the name is 'T1/a.pdf'.
-                var blobPath = (_publishFolder ?? tenantCode) + "/" + filePath;
-                var client = _containerClient.GetBlobClient(blobPath);
+                var blobName = (_publishFolder ?? tenantCode) + "/" + filePath;
+                var client = _containerClient.GetBlobClient(blobName);
                 // An existing blob with the same name is replaced. The result is the blob's URI.
                 await client.UploadAsync(fileContent, overwrite: true);
                 result = client.Uri.AbsoluteUri;

@@ -14,7 +14,7 @@ namespace DocumentBuilder.Builder.Infrastructure
     public class AzureFileStorageFileHandler : IFileHandler
     {
         private readonly IEventLogger _eventLogger;
-        private readonly DocumentBuilder.Builder.Configuration.IFileHandlerConfiguration _fileHandlerConfiguration;
+        private readonly Configuration.IFileHandlerConfiguration _fileHandlerConfiguration;
 
         public AzureFileStorageFileHandler(Configuration.IFileHandlerConfiguration fileHandlerConfiguration, IEventLogger eventLogger)
         {
@@ -70,7 +70,7 @@ namespace DocumentBuilder.Builder.Infrastructure
                 uploadChunk.Write(buffer, 0, buffer.Length);
                 uploadChunk.Position = 0;
                 var httpRange = new Azure.HttpRange(currentPosition, buffer.Length);
-                var resp = await fileClient.UploadRangeAsync(httpRange, uploadChunk);
+                await fileClient.UploadRangeAsync(httpRange, uploadChunk);
                 // The offset advances by the bytes actually read so ranges stay contiguous.
                 currentPosition = currentPosition + buffer.Length;
             }

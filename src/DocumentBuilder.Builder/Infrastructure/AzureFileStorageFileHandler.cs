@@ -164,7 +164,7 @@ namespace DocumentBuilder.Builder.Infrastructure
         }
 
         /// <summary>
-        /// Rename or move single Azure files/folders
+        /// Rename or move single Azure files
         /// </summary>
         public async Task RenameFile(string tenantCode, string pathToFile, string oldFileName, string newFileName)
         {

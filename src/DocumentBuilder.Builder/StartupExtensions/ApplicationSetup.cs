@@ -57,8 +57,8 @@ namespace DocumentBuilder.Builder.StartupExtensions
                     throw new InvalidOperationException($"Db provider '{dataConfiguration.DbProvider}' is not supported");
             }
 
-            // This sits outside the switch so it is registered for both providers, and the
-            // container builds it from its constructor dependencies.
+            // These sit outside the switch so they are registered for both providers; the
+            // container builds each from its constructor dependencies.
             services.AddSingleton<ITemplateContentWithTemplateQueries, TemplateContentWithTemplateQueries>();
             services.AddSingleton<ITemplateContentWithTemplateCommands, TemplateContentWithTemplateCommands>();
             services.AddSingleton<IMergeSampleQueries, MergeSampleQueries>();
