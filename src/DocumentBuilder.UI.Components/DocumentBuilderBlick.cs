@@ -29,14 +29,14 @@ public sealed class DocumentBuilderBlick : IBlick
     {
         // Reads the "DocumentBuilderBlick" configuration section; the licence key comes from here.
         services.AddOptions<DocumentBuilderBlickConfiguration>()
-            .BindConfiguration("DocumentBuilderBlick");
+            .BindConfiguration(DocumentBuilderBlickConfiguration.SectionName);
 
         services.AddSyncfusionBlazor();
         // Registers the licence when the host starts.
         services.AddHostedService<SyncfusionLicenseActivation>();
         // TryAdd keeps any error logger the host or another module already registered; this
         // console logger is only the fallback.
-        services.TryAddSingleton<TELTATRO.Common.Logging.IErrorLogger, TELTATRO.Common.SimpleLogging.Console.ConsoleErrorLogger>();
+        services.TryAddSingleton<IErrorLogger, TELTATRO.Common.SimpleLogging.Console.ConsoleErrorLogger>();
 
         services.AddDocumentBuilderComponents();
     }

@@ -41,7 +41,7 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
 
     /// <summary>
     /// When true, a header row is shown before each run of rows sharing the same
-    /// <see cref="TemplateContent.Category"/>. Off by default so existing callers see no change.
+    /// <see cref="TemplateContent.Category"/>. Off by default.
     /// </summary>
     [Parameter] public bool GroupByCategory { get; set; }
 
@@ -122,8 +122,8 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
             return "";
         }
     }
-    private JsModules.ComponentHelpersJsModule componentHelpersJsModule;
-    public string textToClipbard { get; set; }
+    private ComponentHelpersJsModule componentHelpersJsModule;
+    public string textToClipboard { get; set; }
     private bool _isCopied;
 
     // Per-row state for the enabled/disabled switch: whether it's currently saving, and any
@@ -471,7 +471,7 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
 
         builder.OpenComponent<SfTooltip>(0);
         builder.AddAttribute(1, "Content", UndeclaredTagExplanation + " Remove it from the content, or ask for it to be added as a merge field.");
-        builder.AddAttribute(2, "Position", Syncfusion.Blazor.Popups.Position.TopLeft);
+        builder.AddAttribute(2, "Position", Position.TopLeft);
         builder.AddAttribute(3, "WindowCollision", true);
         builder.AddAttribute(4, "ChildContent", (RenderFragment)(tooltip =>
         {
@@ -497,7 +497,7 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
 
         builder.OpenComponent<SfSwitch<bool>>(3);
         builder.AddAttribute(4, "Checked", content.IsEnabled);
-        builder.AddAttribute(5, "ValueChange", EventCallback.Factory.Create<Syncfusion.Blazor.Buttons.ChangeEventArgs<bool>>(this, args => OnEnabledSwitchChanged(row, args.Checked)));
+        builder.AddAttribute(5, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<bool>>(this, args => OnEnabledSwitchChanged(row, args.Checked)));
         // The switch is disabled while a save is in flight, so a second flip cannot start before
         // the first one finishes.
         builder.AddAttribute(6, "Disabled", state.IsSaving);
@@ -625,7 +625,7 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
             dialog.OpenComponent<DialogEvents>(0);
             // Closing the dialog by its own close button or by a backdrop click counts as Cancel,
             // so the switch is reverted in both cases.
-            dialog.AddAttribute(1, "OnClose", EventCallback.Factory.Create<Syncfusion.Blazor.Popups.BeforeCloseEventArgs>(this, CancelStopSending));
+            dialog.AddAttribute(1, "OnClose", EventCallback.Factory.Create<BeforeCloseEventArgs>(this, CancelStopSending));
             dialog.AddAttribute(2, "OnOverlayModalClick", EventCallback.Factory.Create<OverlayModalClickEventArgs>(this, CancelStopSending));
             dialog.CloseComponent();
 
@@ -834,9 +834,9 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
             builder.AddAttribute(10, "OpensOn", "Hover");
             // _isCopied is shared by every merge-field tooltip. It is cleared whenever any tooltip
             // opens, so "Copied!" shows only until the next hover.
-            builder.AddAttribute(11, "Content", ShowTooltip("Click to copy", _isCopied));
+            builder.AddAttribute(11, "Content", GetTooltipText("Click to copy", _isCopied));
             builder.AddAttribute(12, "OnOpen", EventCallback.Factory.Create<TooltipEventArgs>(this, OnOpen));
-            builder.AddAttribute(13, "Position", Syncfusion.Blazor.Popups.Position.TopLeft);
+            builder.AddAttribute(13, "Position", Position.TopLeft);
             builder.AddAttribute(14, "WindowCollision", true);
             builder.AddAttribute(15, "ChildContent", (RenderFragment)(tooltip =>
             {
@@ -867,8 +867,7 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
             // This static field is shared by every instance of the component; the last one
             // initialized wins.
             _currentInstance = this;
-            // Starts as empty, not null, so the edit form's merge-field check has something to
-            // test before any row is opened.
+            // Starts as empty rather than null, before any row is opened.
             _templateMergeFields = Array.Empty<MergeField>();
             await RefreshTemplates();
         }
@@ -963,7 +962,7 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
             _triggerDescriptionsByContentFriendlyID[contentFriendlyID] = "";
         }
 
-        // Re-renders only the trigger cell's data; the list itself is not reloaded.
+        // Re-renders with the new description; the list itself is not reloaded.
         StateHasChanged();
     }
 
@@ -1090,12 +1089,12 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
         }
     }
 
-    private async Task OpenContentEditor(Guid templateID)
+    private async Task OpenContentEditor(Guid templateContentID)
     {
         try
         {
             // The ID is recorded even when no row matches, and the sample dialog reads it later.
-            _selectedTemplateContentID = templateID;
+            _selectedTemplateContentID = templateContentID;
 
             TemplateContentWithTemplate selected = _templateContentWithTemplates?
                 .SingleOrDefault(t => t.TemplateContent._id == _selectedTemplateContentID);
@@ -1152,11 +1151,11 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
         }
     }
 
-    private void OpenViewSample(Guid templateID)
+    private void OpenViewSample(Guid templateContentID)
     {
         try
         {
-            _selectedTemplateContentID = templateID;
+            _selectedTemplateContentID = templateContentID;
 
             // SingleOrDefault throws if two rows share the ID. The catch reports that as an error
             // message.
@@ -1250,7 +1249,7 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
     private async Task InitializeJsModule()
     {
         await DisposeJsModule();
-        componentHelpersJsModule = new JsModules.ComponentHelpersJsModule(JSRuntime);
+        componentHelpersJsModule = new ComponentHelpersJsModule(JSRuntime);
         await componentHelpersJsModule.LoadJsModule();
     }
 
@@ -1301,7 +1300,7 @@ public class MessageTemplateContent : ComponentBase, IAsyncDisposable
             .ToList();
     }
 
-    private string ShowTooltip(string itemText, bool isCopied)
+    private string GetTooltipText(string itemText, bool isCopied)
     {
         // The non-breaking spaces pad the short word so the tooltip keeps roughly the width it had
         // for "Click to copy".

@@ -127,7 +127,7 @@ public class ViewMergeSample : ComponentBase
 
                 // An empty merge dictionary leaves _yamlData null, so the accordion item has no
                 // content rather than an empty YAML document.
-                if (sample.MergeSourceData is not null && ((IDictionary<string, object>)sample.MergeSourceData).Count > 0)
+                if (sample.MergeSourceData is not null && sample.MergeSourceData.Count > 0)
                 {
                     // The "_id" key is dropped from every level of the YAML view.
                     _yamlData = sample.MergeSourceData.ToYAML(new[] { "_id" });

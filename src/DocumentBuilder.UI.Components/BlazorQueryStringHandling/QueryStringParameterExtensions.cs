@@ -198,7 +198,7 @@ public static class QueryStringParameterExtensions
         return dictionary;
     }
 
-    private static string AddQueryString(string uri, string name, string value) // Like Microsoft.AspNetCore.WebUtilities.QueryStringHelper.AddQueryString
+    private static string AddQueryString(string uri, string name, string value) // Like Microsoft.AspNetCore.WebUtilities.QueryHelpers.AddQueryString
     {
         if (string.IsNullOrEmpty(uri))
         {

@@ -12,6 +12,6 @@ internal class ComponentHelpersJsModule(IJSRuntime jsRuntime) : JsModule(jsRunti
     /// </summary>
     public async ValueTask AddClickListenerToMergeFields()
     {
-        await _module.InvokeVoidAsync("addClickListenerToMergeFields", Array.Empty<object>());
+        await _module.InvokeVoidAsync("addClickListenerToMergeFields");
     }
 }

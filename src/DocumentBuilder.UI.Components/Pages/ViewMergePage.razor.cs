@@ -1,4 +1,3 @@
-using DocumentBuilder.UI.Components.BlazorQueryStringHandling;
 using DocumentBuilder.UI.Components.Configuration;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

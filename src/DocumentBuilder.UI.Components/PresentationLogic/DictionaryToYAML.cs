@@ -9,9 +9,7 @@ internal static class DictionaryToYAML
         // Keys are titleized while scrubbing, so the YAML shows display-style names rather than
         // the raw keys.
         var scrubbedData = ScrubDictionaryRecursively(source, excludeKeys);
-        var yaml = YamlConverter.YamlConvert.SerializeObject(scrubbedData, null);
-
-        return yaml;
+        return YamlConverter.YamlConvert.SerializeObject(scrubbedData, null);
     }
 
     private static IDictionary<string, object> ScrubDictionaryRecursively(
