@@ -58,8 +58,6 @@ public class MSSQLTemplateCommands : ITemplateCommands
 
     public async Task AddMany(IEnumerable<Template> items)
     {
-        await using SqlConnection connection = new(_connectionString);
-
         foreach (var item in items)
         {
             // Each item is inserted through Create on its own connection, one at a time. A failure

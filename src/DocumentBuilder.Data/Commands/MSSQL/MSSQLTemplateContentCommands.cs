@@ -153,8 +153,6 @@ public class MSSQLTemplateContentCommands : ITemplateContentCommands
 
     public async Task AddMany(IEnumerable<TemplateContent> items)
     {
-        await using SqlConnection connection = new(_connectionString);
-
         foreach (var item in items)
         {
             // Each Create checks against rows already inserted. A later duplicate within the same
@@ -179,15 +177,15 @@ public class MSSQLTemplateContentCommands : ITemplateContentCommands
     {
         // Column names come from nameof, so renaming those properties changes the SQL. TableName
         // resolves to "TemplateContents".
-        string command = basedOnUpdate
+        string sql = basedOnUpdate
             ? $"SELECT COUNT(*) FROM {TableName} WHERE {nameof(item._id)} != @Id AND {nameof(TemplateContent.FriendlyID)} = @FriendlyID AND {nameof(TemplateContent.GroupName)} = @GroupName"
             : $"SELECT COUNT(*) FROM {TableName} WHERE {nameof(TemplateContent.FriendlyID)} = @FriendlyID AND {nameof(TemplateContent.GroupName)} = @GroupName";
 
         await using SqlConnection connection = new(_connectionString);
 
-        var results = await connection.ExecuteScalarAsync<int>(command, new { Id = item._id, item.FriendlyID, item.GroupName });
+        var count = await connection.ExecuteScalarAsync<int>(sql, new { Id = item._id, item.FriendlyID, item.GroupName });
 
-        if (results > 0)
+        if (count > 0)
             throw new DomainException($"Combination of Template name and group name must be unique!  FriendlyID: {item.FriendlyID}  Group: {item.GroupName}");
     }
 }

@@ -26,16 +26,10 @@ namespace DocumentBuilder.Data.Commands.MySQL
 
         public async Task<Guid> Create(DocumentResultHistory item)
         {
-            try
-            {
-                await using var connection = new MySqlConnection(_connectionString);
-                await connection.InsertAsync(item);
-                // Returns the item's _id as it stands after InsertAsync; no key is read back here.
-                return item._id;
-            }
-            finally
-            {
-            }
+            await using var connection = new MySqlConnection(_connectionString);
+            await connection.InsertAsync(item);
+            // Returns the item's _id as it stands after InsertAsync; no key is read back here.
+            return item._id;
         }
     }
 }

@@ -31,27 +31,15 @@ public class MySQLTemplateCommands : ITemplateCommands
 
     public async Task Update(Template item)
     {
-        try
-        {
-            await using var connection = new MySqlConnection(_connectionString);
-            await connection.UpdateAsync(item);
-        }
-        finally
-        {
-        }
+        await using var connection = new MySqlConnection(_connectionString);
+        await connection.UpdateAsync(item);
     }
 
     public async Task<Guid> Create(Template item)
     {
-        try
-        {
-            await using var connection = new MySqlConnection(_connectionString);
-            await connection.InsertAsync(item);
-            return item._id;
-        }
-        finally
-        {
-        }
+        await using var connection = new MySqlConnection(_connectionString);
+        await connection.InsertAsync(item);
+        return item._id;
     }
 
     public async Task Delete(Guid id)
@@ -60,43 +48,23 @@ public class MySQLTemplateCommands : ITemplateCommands
         // deleted id throws InvalidOperationException instead of doing nothing.
         var entityItem = await _templateQueries.GetByID(id);
         if (entityItem == null) throw new InvalidOperationException($"Entity with '{id}' not found in table '{TableName}'");
-        try
-        {
-            await using var connection = new MySqlConnection(_connectionString);
-            await connection.DeleteAsync(entityItem);
-        }
-        finally
-        {
-
-        }
+        await using var connection = new MySqlConnection(_connectionString);
+        await connection.DeleteAsync(entityItem);
     }
 
     public async Task AddMany(IEnumerable<Template> items)
     {
-        try
-        {
-            await using var connection = new MySqlConnection(_connectionString);
-            // Each item is inserted through Create, one at a time with no shared transaction. A
-            // failure partway leaves the earlier items stored. An empty sequence does nothing.
-            foreach (var item in items)
-                await Create(item);
-        }
-        finally
-        {
-        }
+        // Each item is inserted through Create, one at a time with no shared transaction. A
+        // failure partway leaves the earlier items stored. An empty sequence does nothing.
+        foreach (var item in items)
+            await Create(item);
     }
 
     public async Task DeleteAll()
     {
-        try
-        {
-            await using var connection = new MySqlConnection(_connectionString);
+        await using var connection = new MySqlConnection(_connectionString);
 
-            // Removes every Template row.
-            await connection.DeleteAllAsync<Template>();
-        }
-        finally
-        {
-        }
+        // Removes every Template row.
+        await connection.DeleteAllAsync<Template>();
     }
 }

@@ -25,9 +25,6 @@ public class MySQLTemplateContentCommands : ITemplateContentCommands
     private readonly IErrorLogger _errorLogger;
     private readonly MySQLTemplateContentQueries _templateContentQueries;
 
-    /// <summary>MySQL reject code for a reference to a missing column.</summary>
-    private const int MySqlErrorCode_BadField = 1054;
-
     /// <summary>
     /// These are static, so each warning fires once per process across all instances. They are
     /// separate flags, so a missing IsEnabled column still warns after the metadata warning has
@@ -47,17 +44,11 @@ public class MySQLTemplateContentCommands : ITemplateContentCommands
 
     public async Task Update(TemplateContent item)
     {
-        try
-        {
-            await using var connection = new MySqlConnection(_connectionString);
-            // The uniqueness check runs before the write, so a conflicting pair is never stored.
-            // The check opens its own connection.
-            await EnsureUniqueness(item, basedOnUpdate: true);
-            await connection.UpdateAsync(item);
-        }
-        finally
-        {
-        }
+        await using var connection = new MySqlConnection(_connectionString);
+        // The uniqueness check runs before the write, so a conflicting pair is never stored.
+        // The check opens its own connection.
+        await EnsureUniqueness(item, basedOnUpdate: true);
+        await connection.UpdateAsync(item);
     }
 
     /// <summary>
@@ -89,7 +80,7 @@ public class MySQLTemplateContentCommands : ITemplateContentCommands
             // no row still returns true.
             return true;
         }
-        catch (MySqlException ex) when (ex.Number == MySqlErrorCode_BadField)
+        catch (MySqlException ex) when (ex.ErrorCode == MySqlErrorCode.BadFieldError)
         {
             // Exchange returns the old value, so only the caller that flips the flag from 0 to 1
             // logs. A null logger skips logging.
@@ -126,7 +117,7 @@ public class MySQLTemplateContentCommands : ITemplateContentCommands
             // true.
             return true;
         }
-        catch (MySqlException ex) when (ex.Number == MySqlErrorCode_BadField)
+        catch (MySqlException ex) when (ex.ErrorCode == MySqlErrorCode.BadFieldError)
         {
             // This flag is independent of the metadata one, so each missing column is reported
             // once.
@@ -140,17 +131,11 @@ public class MySQLTemplateContentCommands : ITemplateContentCommands
 
     public async Task<Guid> Create(TemplateContent item)
     {
-        try
-        {
-            await using var connection = new MySqlConnection(_connectionString);
-            // Create excludes no _id, so any existing row with the same pair blocks the insert.
-            await EnsureUniqueness(item, basedOnUpdate: false);
-            await connection.InsertAsync(item);
-            return item._id;
-        }
-        finally
-        {
-        }
+        await using var connection = new MySqlConnection(_connectionString);
+        // Create excludes no _id, so any existing row with the same pair blocks the insert.
+        await EnsureUniqueness(item, basedOnUpdate: false);
+        await connection.InsertAsync(item);
+        return item._id;
     }
 
     public async Task Delete(Guid id)
@@ -161,43 +146,24 @@ public class MySQLTemplateContentCommands : ITemplateContentCommands
         if (entityItem == null)
             throw new InvalidOperationException($"Entity with '{id}' not found in table '{TableName}'");
 
-        try
-        {
-            await using var connection = new MySqlConnection(_connectionString);
-            await connection.DeleteAsync(entityItem);
-        }
-        finally
-        {
-        }
+        await using var connection = new MySqlConnection(_connectionString);
+        await connection.DeleteAsync(entityItem);
     }
 
     public async Task AddMany(IEnumerable<TemplateContent> items)
     {
-        try
-        {
-            await using var connection = new MySqlConnection(_connectionString);
-            // Each item is checked against rows already stored, including earlier items of this
-            // batch. For (A,g1),(B,g1),(A,g1), the first two are stored and the third throws
-            // DomainException.
-            foreach (var item in items)
-                await Create(item);
-        }
-        finally
-        {
-        }
+        // Each item is checked against rows already stored, including earlier items of this
+        // batch. For (A,g1),(B,g1),(A,g1), the first two are stored and the third throws
+        // DomainException.
+        foreach (var item in items)
+            await Create(item);
     }
 
     public async Task DeleteAll()
     {
-        try
-        {
-            await using var connection = new MySqlConnection(_connectionString);
-            // Removes every TemplateContent row, with no uniqueness check.
-            await connection.DeleteAllAsync<TemplateContent>();
-        }
-        finally
-        {
-        }
+        await using var connection = new MySqlConnection(_connectionString);
+        // Removes every TemplateContent row, with no uniqueness check.
+        await connection.DeleteAllAsync<TemplateContent>();
     }
 
     /// <summary>
@@ -226,24 +192,18 @@ public class MySQLTemplateContentCommands : ITemplateContentCommands
             sql =
                 $"SELECT COUNT(*) FROM {TableName} WHERE {nameof(item.FriendlyID)} = @FriendlyID AND {nameof(item.GroupName)} = @GroupName";
 
-        try
+        await using var connection = new MySqlConnection(_connectionString);
+        // Column names come from nameof, so renaming a model property changes this SQL. A null
+        // FriendlyID or GroupName compares as unknown in SQL, so it never counts as a
+        // duplicate.
+        var count = await connection.ExecuteScalarAsync<int>(sql, new
         {
-            await using var connection = new MySqlConnection(_connectionString);
-            // Column names come from nameof, so renaming a model property changes this SQL. A null
-            // FriendlyID or GroupName compares as unknown in SQL, so it never counts as a
-            // duplicate.
-            var count = await connection.ExecuteScalarAsync<int>(sql, new
-            {
-                Id = item._id,
-                item.FriendlyID,
-                item.GroupName
-            });
-            if (count > 0)
-                // Business rule exception, bubble up with message to show validation message
-                throw new DomainException($"Combination of Template name and group name must be unique!  FriendlyID: {item.FriendlyID}  Group: {item.GroupName}");
-        }
-        finally
-        {
-        }
+            Id = item._id,
+            item.FriendlyID,
+            item.GroupName
+        });
+        if (count > 0)
+            // Business rule exception, bubble up with message to show validation message
+            throw new DomainException($"Combination of Template name and group name must be unique!  FriendlyID: {item.FriendlyID}  Group: {item.GroupName}");
     }
 }

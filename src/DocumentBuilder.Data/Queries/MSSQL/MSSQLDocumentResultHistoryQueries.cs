@@ -44,16 +44,10 @@ namespace DocumentBuilder.Data.Queries.MSSQL
 
         public async Task<long> Count()
         {
-            try
-            {
-                await using var connection = _repository.GetSqlConnection();
-                // The table name comes only from the type name, never from caller input. An empty
-                // table gives 0.
-                return connection.ExecuteScalar<long>($"select count(*) from {TableName}");
-            }
-            finally
-            {
-            }
+            await using var connection = _repository.GetSqlConnection();
+            // The table name comes only from the type name, never from caller input. An empty
+            // table gives 0.
+            return connection.ExecuteScalar<long>($"select count(*) from {TableName}");
         }
 
         /// <summary>

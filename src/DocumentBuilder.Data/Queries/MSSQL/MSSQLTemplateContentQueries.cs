@@ -60,15 +60,9 @@ internal class MSSQLTemplateContentQueries : ITemplateContentQueries
 
     public async Task<long> Count()
     {
-        try
-        {
-            await using var connection = _repository.GetSqlConnection();
-            // The table name comes only from the type name, not from input. An empty table gives
-            // 0.
-            return connection.ExecuteScalar<long>($"select count(*) from {TableName}");
-        }
-        finally
-        {
-        }
+        await using var connection = _repository.GetSqlConnection();
+        // The table name comes only from the type name, not from input. An empty table gives
+        // 0.
+        return connection.ExecuteScalar<long>($"select count(*) from {TableName}");
     }
 }

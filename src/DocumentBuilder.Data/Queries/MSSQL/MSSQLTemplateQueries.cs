@@ -39,15 +39,9 @@ internal class MSSQLTemplateQueries : ITemplateQueries
 
     public async Task<long> Count()
     {
-        try
-        {
-            await using var connection = _repository.GetSqlConnection();
-            // The table name is derived from the type name, not from input. An empty table gives
-            // 0.
-            return connection.ExecuteScalar<long>($"select count(*) from {TableName}");
-        }
-        finally
-        {
-        }
+        await using var connection = _repository.GetSqlConnection();
+        // The table name is derived from the type name, not from input. An empty table gives
+        // 0.
+        return connection.ExecuteScalar<long>($"select count(*) from {TableName}");
     }
 }

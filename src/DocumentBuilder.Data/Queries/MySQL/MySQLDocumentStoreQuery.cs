@@ -76,7 +76,7 @@ namespace DocumentBuilder.Data.Queries.MySQL
 			await using var connection = GetMySqlConnection();
 			
 			var item = await connection.GetAsync<GenericDocumentTable<TEntity>>(id);
-			// A missing id throws here, where GetByID would fail on a null row.
+			// A missing id throws here, where GetByID gives null.
 			if (item == null)
 				throw new InvalidOperationException($"Entity with '{id}' not found in table '{TableName}'");
 

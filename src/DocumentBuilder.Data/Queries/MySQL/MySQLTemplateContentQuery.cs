@@ -12,7 +12,7 @@ using DocumentBuilder.Data.Repositories.MySQL;
 
 namespace DocumentBuilder.Data.Queries.MySQL
 {
-    internal class MySQLTemplateContentQuery : MySQLDocumentStoreQuries<TemplateContent>, ITemplateContentQuery
+    internal class MySQLTemplateContentQuery : MySQLDocumentStoreRepository<TemplateContent>, ITemplateContentQuery
     {
         public MySQLTemplateContentQuery(string connectionString) : base(connectionString)
         {
@@ -74,10 +74,7 @@ namespace DocumentBuilder.Data.Queries.MySQL
                     // A stored row with the same FriendlyID and the same Group marks the item as a
                     // duplicate.
                     if (result.Document.Group == item.Group)
-                    {
-                        if (result.Document.Group == item.Group)
-                            isUnique = false;
-                    }
+                        isUnique = false;
                 }
             }
 

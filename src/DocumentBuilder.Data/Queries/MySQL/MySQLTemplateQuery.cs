@@ -9,7 +9,7 @@ using DocumentBuilder.Data.Repositories.MySQL;
 
 namespace DocumentBuilder.Data.Queries.MySQL
 {
-    internal class MySQLTemplateQuery : MySQLDocumentStoreQuries<Template>, ITemplateQuery
+    internal class MySQLTemplateQuery : MySQLDocumentStoreRepository<Template>, ITemplateQuery
     {
         public MySQLTemplateQuery(string connectionString) : base(connectionString)
         {

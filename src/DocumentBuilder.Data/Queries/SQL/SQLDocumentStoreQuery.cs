@@ -40,7 +40,7 @@ namespace DocumentBuilder.Data.Queries.SQL
 
 		public async Task Create(TEntity entity)
 		{
-			await using var connection = new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
+			await using var connection = new SqlConnection(_connectionString);
 			GenericDocumentTable<TEntity> newItem = CreateGenericDocumentTable(entity);
 			// The uniqueness check runs on its own connection before the insert, so two concurrent
 			// creates can both pass it.
@@ -50,7 +50,7 @@ namespace DocumentBuilder.Data.Queries.SQL
 
 		public async Task Update(TEntity entity)
 		{
-			await using var connection = new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
+			await using var connection = new SqlConnection(_connectionString);
 
 			GenericDocumentTable<TEntity> newItem = CreateGenericDocumentTable(entity);
 			await EnsureUniqueness(newItem.Document);
@@ -59,10 +59,10 @@ namespace DocumentBuilder.Data.Queries.SQL
 
 		public async Task Delete(Guid id)
 		{
-			await using var connection = new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
+			await using var connection = new SqlConnection(_connectionString);
 
 			var item = await connection.GetAsync<GenericDocumentTable<TEntity>>(id);
-			// A missing id throws here, where GetByID would fail on a null row.
+			// A missing id throws here, where GetByID gives null.
 			if (item == null)
 				throw new InvalidOperationException($"Entity with '{id}' not found in table '{TableName}'");
 
@@ -71,7 +71,7 @@ namespace DocumentBuilder.Data.Queries.SQL
 
 		public async Task<TEntity> GetByID(Guid id)
 		{
-			await using var connection = new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
+			await using var connection = new SqlConnection(_connectionString);
 
 			var result = await connection.GetAsync<GenericDocumentTable<TEntity>>(id);
 
@@ -81,7 +81,7 @@ namespace DocumentBuilder.Data.Queries.SQL
 
 		public async Task<IEnumerable<TEntity>> GetAll()
 		{
-			await using var connection = new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
+			await using var connection = new SqlConnection(_connectionString);
 
 			IEnumerable<GenericDocumentTable<TEntity>> rawDocuments = 
 				await connection.GetAllAsync<GenericDocumentTable<TEntity>>();
@@ -95,7 +95,7 @@ namespace DocumentBuilder.Data.Queries.SQL
 		public virtual async Task AddMany(IEnumerable<TEntity> entities)
 		{
 			await using var connection = 
-				new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
+				new SqlConnection(_connectionString);
 
 			var entitiesToInsert = new List<GenericDocumentTable<TEntity>>(); 
 			foreach (var entity in entities)
@@ -113,21 +113,21 @@ namespace DocumentBuilder.Data.Queries.SQL
 		public async Task<long> Count()
 		{
 			await using var connection = 
-				new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
+				new SqlConnection(_connectionString);
 			return await connection.ExecuteScalarAsync<long>("SELECT count(*) FROM " + TableName );
 		}
 
 		public async Task DeleteAll()
 		{
 			await using var connection = 
-				new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
+				new SqlConnection(_connectionString);
 			await connection.DeleteAllAsync<GenericDocumentTable<TEntity>>();
 		}
 
 		protected async Task<IEnumerable<TEntity>> GetBy(string fieldName, object fieldValue)
 		{
 			await using var connection =
-				new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
+				new SqlConnection(_connectionString);
 
 			var builder = new SqlBuilder();
 

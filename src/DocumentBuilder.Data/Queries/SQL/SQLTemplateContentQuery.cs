@@ -6,6 +6,7 @@ using DocumentBuilder.Core.Queries;
 using DocumentBuilder.Core.Repositories;
 using DocumentBuilder.Data.Model;
 using DocumentBuilder.Data.Repositories.SQL;
+using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,7 +30,7 @@ namespace DocumentBuilder.Data.Queries.SQL
 		public async Task<TemplateContent> GetByNameByGroup(string name, string groupName)
 		{
 			await using var connection =
-				new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
+				new SqlConnection(_connectionString);
 
 			var templateContents = await connection.QueryAsync<GenericDocumentTable<TemplateContent>>($"select * from {TableName} where FriendlyID=@name", new { name });
 
@@ -52,14 +53,14 @@ namespace DocumentBuilder.Data.Queries.SQL
 		{
 			// Check if combination of groupe name and template name are unique in list 
 			if (items.Any(item => items.Any(x => x.Group == item.Group && x.FriendlyID == item.FriendlyID && x._id != item._id)))
-				throw new DocumentBuilder.Core.DomainException("Combination of Template name and group name must be unique!");
+				throw new DomainException("Combination of Template name and group name must be unique!");
 
 			return base.AddMany(items);
 		}
 
 		protected override async Task EnsureUniqueness(TemplateContent item)
 		{
-			await using var connection = new Microsoft.Data.SqlClient.SqlConnection(_connectionString);
+			await using var connection = new SqlConnection(_connectionString);
 
 			// Check if combination of groupe name and template name are unique in DB 
 			var existingItems = 
@@ -80,7 +81,7 @@ namespace DocumentBuilder.Data.Queries.SQL
 			}
 
 			if (!(isUnique))
-				throw new DocumentBuilder.Core.DomainException("Combination of Template name and group name must be unique!");
+				throw new DomainException("Combination of Template name and group name must be unique!");
 				
 		}
 	}

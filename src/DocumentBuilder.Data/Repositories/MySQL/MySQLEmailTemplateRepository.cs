@@ -53,8 +53,8 @@ namespace DocumentBuilder.Data.Repositories.MySQL
         }
 
         /// <summary>
-        /// Archiving goes through Update, so DateUpdated is also refreshed. An unknown id fails
-        /// inside GetByID.
+        /// Archiving goes through Update, so DateUpdated is also refreshed. An unknown id gives
+        /// null from GetByID, so setting IsArchived throws.
         /// </summary>
         public async Task SoftDelete(Guid id)
         {
@@ -79,7 +79,6 @@ namespace DocumentBuilder.Data.Repositories.MySQL
         /// </summary>
         public async Task AddMultiple(IEnumerable<EmailTemplate> entities)
         {
-            await using var connection = GetMySqlConnection();
             foreach (var entity in entities)
             {
                 await Create(entity);

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace DocumentBuilder.Data.Repositories.MySQL
 {
-    internal class MySQLTemplateContentRepository : MySQLDocumentStoreQuries<TemplateContent>, ITemplateContentRepository
+    internal class MySQLTemplateContentRepository : MySQLDocumentStoreRepository<TemplateContent>, ITemplateContentRepository
     {
         public MySQLTemplateContentRepository(string connectionString) : base(connectionString)
         {
@@ -62,8 +62,7 @@ namespace DocumentBuilder.Data.Repositories.MySQL
             {
                 foreach (GenericDocumentTable<TemplateContent> result in existingItems)
                     if (result.Document.Group == item.Group)
-                        if (result.Document.Group == item.Group)
-                            isUnique = false;
+                        isUnique = false;
             }
 
             if (!isUnique)

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace DocumentBuilder.Data.Repositories.MySQL
 {
-    internal class MySQLTemplateRepository : MySQLDocumentStoreQuries<Template>, ITemplateRepository
+    internal class MySQLTemplateRepository : MySQLDocumentStoreRepository<Template>, ITemplateRepository
     {
         public MySQLTemplateRepository(string connectionString) : base(connectionString)
         {

@@ -91,7 +91,6 @@ namespace DocumentBuilder.Data.Repositories.SQL
         /// </summary>
         public async Task AddMultiple(IEnumerable<EmailTemplate> entities)
         {
-            await using var connection = new SqlConnection(ConnectionString);
             foreach (var entity in entities)
             {
                 await Create(entity);

@@ -54,11 +54,11 @@ namespace DocumentBuilder.Data.Repositories.SQL
 		protected override async Task EnsureUniqueness(TemplateContent item)
 		{
             await using var connection = new SqlConnection(_connectionString);
-            const string propertyChecking = "FriendlyID";
-			const string idProperty = "_id";
+            const string friendlyIdColumn = "FriendlyID";
+			const string idColumn = "_id";
             // Excludes the item's own id so that updating an existing row does not conflict with
             // itself.
-            var existingItems = await connection.QueryAsync<GenericDocumentTable<TemplateContent>>($"SELECT * FROM {TableName} WHERE {propertyChecking} = @friendlyId AND {idProperty} != @id", new { friendlyId = item.FriendlyID, id = item._id });
+            var existingItems = await connection.QueryAsync<GenericDocumentTable<TemplateContent>>($"SELECT * FROM {TableName} WHERE {friendlyIdColumn} = @friendlyId AND {idColumn} != @id", new { friendlyId = item.FriendlyID, id = item._id });
             var isUnique = true;
 
             if (existingItems != null)

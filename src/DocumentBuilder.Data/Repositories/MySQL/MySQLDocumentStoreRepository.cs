@@ -21,7 +21,7 @@ namespace DocumentBuilder.Data.Repositories.MySQL
     // with error: Public schema does not exist
     // To fix, works without specifying the schema.
 
-    internal abstract class MySQLDocumentStoreQuries<TEntity> : IRepository<TEntity>, IEntityQuery<TEntity>, IEntityCommand<TEntity>
+    internal abstract class MySQLDocumentStoreRepository<TEntity> : IRepository<TEntity>, IEntityQuery<TEntity>, IEntityCommand<TEntity>
         where TEntity : PersistableEntity
     {
         private readonly string _connectionString;
@@ -36,7 +36,7 @@ namespace DocumentBuilder.Data.Repositories.MySQL
         /// registers the Guid handler again; Dapper's global type map is shared by the whole
         /// process.
         /// </summary>
-        static MySQLDocumentStoreQuries()
+        static MySQLDocumentStoreRepository()
         {
             // always serialize Guid as CHAR(36), 
             // user cannot set this
@@ -47,7 +47,7 @@ namespace DocumentBuilder.Data.Repositories.MySQL
             SqlMapper.RemoveTypeMap(typeof(Guid?));
         }
 
-        protected MySQLDocumentStoreQuries(string connectionString)
+        protected MySQLDocumentStoreRepository(string connectionString)
         {
             _connectionString = connectionString;
             // This replaces a process-wide mapper on every construction. Generic wrapper types map
