@@ -5,8 +5,8 @@ namespace DocumentBuilder.Core.Configuration
         /// <summary>
         /// Placeholder markers; with the names below a field is written as [[EmployeeName]].
         /// </summary>
-        public const string PreDelimeter  = "[[";
-        public const string PostDelimeter = "]]";
+        public const string PreDelimiter = "[[";
+        public const string PostDelimiter = "]]";
 
         /// <summary>
         /// These are const, so other assemblies compile the values in and must be rebuilt when one

@@ -59,12 +59,12 @@ namespace DocumentBuilder.Core.Extensions
 
         public static string CaseInsensitiveReplaceNullable(this string str, MergeField mergeFieldToCheck, IEnumerable<MergeFieldWithValue> mergeFieldsWithValues)
         {
-            var toFind = DocumentBuilderConfiguration.PreDelimeter
+            var toFind = DocumentBuilderConfiguration.PreDelimiter
                          + DocumentBuilderConfiguration.ReplaceIfNull
                          + "(" + mergeFieldToCheck.FullyQualifiedName + ")"
-                         + DocumentBuilderConfiguration.PostDelimeter;
+                         + DocumentBuilderConfiguration.PostDelimiter;
 
-            string? replaceIfNullToCheck = mergeFieldToCheck.FullyQualifiedName.Replace(DocumentBuilderConfiguration.PreDelimeter, "").Replace(DocumentBuilderConfiguration.PostDelimeter, "");
+            string? replaceIfNullToCheck = mergeFieldToCheck.FullyQualifiedName.Replace(DocumentBuilderConfiguration.PreDelimiter, "").Replace(DocumentBuilderConfiguration.PostDelimiter, "");
             
             var mergeFieldWithValue = mergeFieldsWithValues?.FirstOrDefault(n => n.Name == replaceIfNullToCheck);
             // A field that is not supplied at all counts as null too.

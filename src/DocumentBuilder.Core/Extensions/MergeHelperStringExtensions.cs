@@ -1,3 +1,4 @@
+using DocumentBuilder.Core.Configuration;
 using DocumentBuilder.Core.Model;
 using DocumentBuilder.Core.Model.Template.Parts;
 using Newtonsoft.Json.Linq;
@@ -27,7 +28,7 @@ namespace DocumentBuilder.Core.Extensions
             if (prefix != null)
                 jobject = new JObject(new JProperty(prefix, jobject));
 
-            var result = jobject.Descendants()
+            return jobject.Descendants()
                 .Where(jToken => jToken is JValue)
                 .Aggregate(
                     new Dictionary<string, object>(),
@@ -37,8 +38,6 @@ namespace DocumentBuilder.Core.Extensions
 
                         return props;
                     });
-
-            return result;
         }
 
         public static string CaseInsensitiveReplace(this string str, string from, string to)
@@ -50,7 +49,7 @@ namespace DocumentBuilder.Core.Extensions
 
         public static string CaseInsensitiveReplaceNullable(this string str, MergeField mergeFieldToCheck, IEnumerable<MergeFieldWithValue> mergeFieldsWithValues)
         {
-            var originalMergeFieldWithNullableHandling = $"{"[["}{"=ReplaceIfNull"}({mergeFieldToCheck.FullyQualifiedName}){"]]"}";
+            var originalMergeFieldWithNullableHandling = $"{DocumentBuilderConfiguration.PreDelimiter}{DocumentBuilderConfiguration.ReplaceIfNull}({mergeFieldToCheck.FullyQualifiedName}){DocumentBuilderConfiguration.PostDelimiter}";
             var fullyQualifiedFieldName = mergeFieldToCheck.FullyQualifiedName.Replace("[[", "").Replace("]]", "");
 
             var replaceFieldValue =

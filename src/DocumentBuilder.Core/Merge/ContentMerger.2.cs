@@ -45,8 +45,8 @@ public class ContentMerger
         }
         
         var firstMergeA = templateMergeFields?.Count > 0
-            ? templateMergeFields.Aggregate(mergeInput, (current, field) => current.CaseInsensitiveReplace(DocumentBuilderConfiguration.PreDelimeter + field.FriendlyName + DocumentBuilderConfiguration.PostDelimeter,
-                DocumentBuilderConfiguration.PreDelimeter + field.FullyQualifiedName + DocumentBuilderConfiguration.PostDelimeter))
+            ? templateMergeFields.Aggregate(mergeInput, (current, field) => current.CaseInsensitiveReplace(DocumentBuilderConfiguration.PreDelimiter + field.FriendlyName + DocumentBuilderConfiguration.PostDelimiter,
+                DocumentBuilderConfiguration.PreDelimiter + field.FullyQualifiedName + DocumentBuilderConfiguration.PostDelimiter))
             : mergeInput;
 
         var firstMerge = templateMergeFields?.Count > 0
@@ -56,8 +56,8 @@ public class ContentMerger
         if (templateMergeFields?.Count > 0)
         {
             foreach (var field in templateMergeFields)
-                firstMerge = firstMerge.CaseInsensitiveReplace($"{DocumentBuilderConfiguration.PreDelimeter}{DocumentBuilderConfiguration.ReplaceIfNull}({field.FriendlyName}){DocumentBuilderConfiguration.PostDelimeter}",
-                    $"{DocumentBuilderConfiguration.PreDelimeter}{DocumentBuilderConfiguration.ReplaceIfNull}({field.FullyQualifiedName}){DocumentBuilderConfiguration.PostDelimeter}");
+                firstMerge = firstMerge.CaseInsensitiveReplace($"{DocumentBuilderConfiguration.PreDelimiter}{DocumentBuilderConfiguration.ReplaceIfNull}({field.FriendlyName}){DocumentBuilderConfiguration.PostDelimiter}",
+                    $"{DocumentBuilderConfiguration.PreDelimiter}{DocumentBuilderConfiguration.ReplaceIfNull}({field.FullyQualifiedName}){DocumentBuilderConfiguration.PostDelimiter}");
         }
 
         var secondMerge = firstMerge;
@@ -105,25 +105,25 @@ public class ContentMerger
         
         var thirdMerge = mergeFieldsWithValuesList?.Count > 0
             ? mergeFieldsWithValuesList.Aggregate(secondMerge, (current, value) => current.CaseInsensitiveReplace(
-                DocumentBuilderConfiguration.PreDelimeter + value.Name + DocumentBuilderConfiguration.PostDelimeter, value.Value))
+                DocumentBuilderConfiguration.PreDelimiter + value.Name + DocumentBuilderConfiguration.PostDelimiter, value.Value))
             : secondMerge;
 
         const string excludeKeyWord = "(?!" + DocumentBuilderConfiguration.ReplaceIfNull + ")";
         var regExToRemoveAnyUnmergedPlaceholders =
-            $"{Regex.Escape(DocumentBuilderConfiguration.PreDelimeter)}{excludeKeyWord}.+?(?:{Regex.Escape(DocumentBuilderConfiguration.PostDelimeter)})";
+            $"{Regex.Escape(DocumentBuilderConfiguration.PreDelimiter)}{excludeKeyWord}.+?(?:{Regex.Escape(DocumentBuilderConfiguration.PostDelimiter)})";
 
-        var forthMerge = Regex.Replace(thirdMerge, regExToRemoveAnyUnmergedPlaceholders, "");
+        var fourthMerge = Regex.Replace(thirdMerge, regExToRemoveAnyUnmergedPlaceholders, "");
 
 
-        if (forthMerge.Contains(DocumentBuilderConfiguration.ReplaceIfNull))
+        if (fourthMerge.Contains(DocumentBuilderConfiguration.ReplaceIfNull))
         {
             var fifthMerge = templateMergeFields?.Count > 0
-                ? templateMergeFields.Aggregate(forthMerge, (current, field) => current.CaseInsensitiveReplaceNullable(field, mergeFieldsWithValues))
-                : forthMerge;
+                ? templateMergeFields.Aggregate(fourthMerge, (current, field) => current.CaseInsensitiveReplaceNullable(field, mergeFieldsWithValues))
+                : fourthMerge;
             
-            if (fifthMerge.Contains(DocumentBuilderConfiguration.PreDelimeter))  // Check for anything else
+            if (fifthMerge.Contains(DocumentBuilderConfiguration.PreDelimiter))  // Check for anything else
             {
-                var unresolvedRegex = Regex.Escape(DocumentBuilderConfiguration.PreDelimeter) + ".+?" + Regex.Escape(DocumentBuilderConfiguration.PostDelimeter);
+                var unresolvedRegex = Regex.Escape(DocumentBuilderConfiguration.PreDelimiter) + ".+?" + Regex.Escape(DocumentBuilderConfiguration.PostDelimiter);
                 var unresolvedMatches = Regex.Matches(fifthMerge, unresolvedRegex);
                 
                 if (unresolvedMatches.Count > 0)
@@ -144,7 +144,7 @@ public class ContentMerger
         
         return new MergedContent()
         {
-            Content = forthMerge,
+            Content = fourthMerge,
             IncludedImageUrl = includedImageUrl
         };
     }

@@ -1,6 +1,7 @@
 using TELTATRO.Common.Logging;
 using TELTATRO.Common.OtherExtensions;
 using DocumentBuilder.Contracts;
+using DocumentBuilder.Core.Configuration;
 using DocumentBuilder.Core.Extensions;
 using DocumentBuilder.Core.Model;
 using DocumentBuilder.Core.Model.Template.Parts;
@@ -74,45 +75,42 @@ namespace DocumentBuilder.Core.Merge
 
             var replacedMergeFieldsWithFullyQualifiedNames = templateMergeFields?.Count > 0
                         ? templateMergeFields.Aggregate(mergeInput,
-                     (current, mergeField) => MergeHelperStringExtensions.CaseInsensitiveReplace(current, "[[" + mergeField.FriendlyName + "]]", "[[" + mergeField.FullyQualifiedName + "]]"))
+                     (current, mergeField) => current.CaseInsensitiveReplace("[[" + mergeField.FriendlyName + "]]", "[[" + mergeField.FullyQualifiedName + "]]"))
                         : mergeInput;
 
             var replaceIfNullMergeFieldsWithFullyQualifiedNames = templateMergeFields?.Count > 0
                 ? templateMergeFields.Aggregate(replacedMergeFieldsWithFullyQualifiedNames,
-         (current, mergeField) => MergeHelperStringExtensions.CaseInsensitiveReplace(current, $"{"[["}{"=ReplaceIfNull"}({mergeField.FriendlyName}){"]]"}", $"{"[["}{"=ReplaceIfNull"}({mergeField.FullyQualifiedName}){"]]"}"))
+         (current, mergeField) => current.CaseInsensitiveReplace($"{DocumentBuilderConfiguration.PreDelimiter}{DocumentBuilderConfiguration.ReplaceIfNull}({mergeField.FriendlyName}){DocumentBuilderConfiguration.PostDelimiter}", $"{DocumentBuilderConfiguration.PreDelimiter}{DocumentBuilderConfiguration.ReplaceIfNull}({mergeField.FullyQualifiedName}){DocumentBuilderConfiguration.PostDelimiter}"))
                 : replacedMergeFieldsWithFullyQualifiedNames;
-
-            var secondMerge = replaceIfNullMergeFieldsWithFullyQualifiedNames;
 
             var newFieldsWithValuesList = mergeFieldsWithValues?.ToList();
 
             if (newFieldsWithValuesList != null && newFieldsWithValuesList.Count > 0)
             {
-                var client = new DocumentBuilder.Core.Extensions.BitlyAPIWrapper();
+                var client = new BitlyAPIWrapper();
                 var fieldsWithValuesList = new List<MergeFieldWithValue>();
 
                 foreach (var fieldWithValue in newFieldsWithValuesList)
                 {
                     if (!string.IsNullOrEmpty(fieldWithValue.Value)
-                        && MergeHelperStringExtensions.IsValidURL(fieldWithValue.Value))
+                        && fieldWithValue.Value.IsValidURL())
                     {
                         var isUrlEligibleForShortening = 
-                            fieldWithValue.Name == "EmployeeLink" 
-                            || fieldWithValue.Name == "RequestCarBackLink"
-                            || fieldWithValue.Name == "ServiceTermsLink"
-                            || fieldWithValue.Name == "SignUpLink";
+                            fieldWithValue.Name == MergeFieldsWithValueConfiguration.EmployeeLink 
+                            || fieldWithValue.Name == MergeFieldsWithValueConfiguration.RequestCarBackLink
+                            || fieldWithValue.Name == MergeFieldsWithValueConfiguration.ServiceTermsLink
+                            || fieldWithValue.Name == MergeFieldsWithValueConfiguration.SignUpLink;
 
                         if (isUrlEligibleForShortening)
                         {
                             var shortenedUrl = await client.ShortenLink(fieldWithValue.Value);
-                            MergeFieldWithValue toAdd = new()
+                            fieldsWithValuesList.Add(new MergeFieldWithValue
                             {
                                 Name = fieldWithValue.Name,
                                 Value = shortenedUrl
-                            };
-                            fieldsWithValuesList.Add(toAdd);
+                            });
                         }
-                        else if (fieldWithValue.Name == "EmployeeImageUrl")
+                        else if (fieldWithValue.Name == MergeFieldsWithValueConfiguration.EmployeeImageUrl)
                         {
                             includedImageUrl = fieldWithValue.Value;
                         }
@@ -134,12 +132,10 @@ namespace DocumentBuilder.Core.Merge
             // then tries to merge the merge field rules to populate the merge fields, producing new content
             // if after merging there are still unpopulated merge fields, it removes them from the page
 
-            newFieldsWithValuesList?.ToJson();
-
             var thirdMerge = newFieldsWithValuesList?.Count > 0
-                ? newFieldsWithValuesList.Aggregate(secondMerge,
-                    (current, mergeField) => MergeHelperStringExtensions.CaseInsensitiveReplace(current, "[[" + mergeField.Name + "]]", mergeField.Value))
-                    : secondMerge;
+                ? newFieldsWithValuesList.Aggregate(replaceIfNullMergeFieldsWithFullyQualifiedNames,
+                    (current, mergeField) => current.CaseInsensitiveReplace("[[" + mergeField.Name + "]]", mergeField.Value))
+                    : replaceIfNullMergeFieldsWithFullyQualifiedNames;
 
             const string notReplaceIfNull = @"(?!=ReplaceIfNull)";
 
@@ -152,25 +148,25 @@ namespace DocumentBuilder.Core.Merge
             if (mergeTokenNulled.Contains("=ReplaceIfNull"))
             {
                 // we haven't hit all the possible merge fields in the list, and are instead getting cheeky substituting them with "=ReplaceIfNull(" our value ")"
-                var productionMatches = templateMergeFields?.Count > 0
+                var contentWithFallbacks = templateMergeFields?.Count > 0
                     ? templateMergeFields.Aggregate(mergeTokenNulled,
                         (current, mergeField) => current.CaseInsensitiveReplaceNullable(mergeField, mergeFieldsWithValues))
                         : mergeTokenNulled;
 
-                if (productionMatches.Contains("[["))
+                if (contentWithFallbacks.Contains("[["))
                 {
                     var pattern2 = Regex.Escape("[[") + ".+?" + Regex.Escape("]]");
-                    var clearedTokenMatches = Regex.Matches(productionMatches, pattern2);
+                    var clearedTokenMatches = Regex.Matches(contentWithFallbacks, pattern2);
                     if (clearedTokenMatches.Count > 0)
                     {
                         Console.WriteLine($"[ContentMerger] Warning: Removing {clearedTokenMatches.Count} unresolved merge fields: {string.Join(", ", clearedTokenMatches.Select(m => m.Value))}");
                     }
-                    productionMatches = Regex.Replace(productionMatches, pattern2, string.Empty);
+                    contentWithFallbacks = Regex.Replace(contentWithFallbacks, pattern2, string.Empty);
                 }
 
                 return new MergedContent
                 {
-                    Content = productionMatches,
+                    Content = contentWithFallbacks,
                     IncludedImageUrl = includedImageUrl
                 };
             }
