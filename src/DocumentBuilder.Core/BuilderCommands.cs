@@ -131,7 +131,7 @@ public class BuilderCommands
         var mergedSubject = await _contentMerger.GetMergedContent(templateForMerge.TemplateContent?.Subject, allMergeValues, templateForMerge.Template.MergeFields, mergeValueTransformers, contentFriendlyID, groupName);
 
         // Values with a null Name are left out of MergeSourceData.
-        var documentResult = new DocumentResult 
+        return new DocumentResult 
         {
             Content = mergedBody?.Content,
             Subject = mergedSubject?.Content,
@@ -142,14 +142,12 @@ public class BuilderCommands
                                             .Select(x => new KeyValuePair<string, object?>(x.Name, x.Value))) 
                                     : null
         };
-
-        return documentResult;
     }
 
     private async Task<TemplateContentWithTemplate?> GetTemplate(DocumentParameters documentParametersDTO)
     {
-        var documentGetQueries = new TemplateContentWithTemplateQueries(_templateQuery, _templateContentQuery);
+        var templateContentWithTemplateQueries = new TemplateContentWithTemplateQueries(_templateQuery, _templateContentQuery);
         Console.WriteLine("Document Get Request Received " + documentParametersDTO.TemplateFriendlyID + "...");
-        return await documentGetQueries.GetByFriendlyIDAndByGroup(documentParametersDTO.TemplateFriendlyID, documentParametersDTO.Group);
+        return await templateContentWithTemplateQueries.GetByFriendlyIDAndByGroup(documentParametersDTO.TemplateFriendlyID, documentParametersDTO.Group);
     }
 }

@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 namespace DocumentBuilder.Core.Commands
 {
     /// <summary>
-    /// Write operations shared by persistable entities; Delete and DeleteAll take effect on the
-    /// whole entity store for this type.
+    /// Write operations shared by persistable entities; DeleteAll takes effect on the whole entity
+    /// store for this type.
     /// </summary>
     interface IEntityCommand<TEntity> where TEntity : PersistableEntity
     {

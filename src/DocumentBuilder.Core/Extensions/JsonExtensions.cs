@@ -67,7 +67,7 @@ namespace DocumentBuilder.Core.Extensions
             return JsonConvert.DeserializeObject<T>(source, settings ?? DefaultSettings);
         }
 
-        public static T? FromJson<T>(this string source, Newtonsoft.Json.JsonConverter jsonConverter)
+        public static T? FromJson<T>(this string source, JsonConverter jsonConverter)
         {
             if (source == null)
             {

@@ -42,7 +42,7 @@ namespace DocumentBuilder.Core.Merge
 				var mergeLookupValues = new List<MergeFieldWithValue>();
 				foreach (var kvp in record)
 				{
-					mergeLookupValues.Add(new MergeFieldWithValue() { Name = kvp.Key, Value = System.Convert.ToString(kvp.Value) });
+					mergeLookupValues.Add(new MergeFieldWithValue() { Name = kvp.Key, Value = Convert.ToString(kvp.Value) });
 				}
 
 				AddMergeLookupValueOnlyIfNew(mergeLookupValues);

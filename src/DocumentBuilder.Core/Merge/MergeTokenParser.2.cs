@@ -63,7 +63,7 @@ namespace DocumentBuilder.Core.Merge
             string inner = rawMatch.Replace("[[", "").Replace("]]", "").Trim();
 
             // Handle =ReplaceIfNull(token,default) — extract the text inside the parentheses
-            if (inner.StartsWith("=ReplaceIfNull", System.StringComparison.OrdinalIgnoreCase))
+            if (inner.StartsWith("=ReplaceIfNull", StringComparison.OrdinalIgnoreCase))
             {
                 var innerMatch = ReplaceIfNullInnerRegex.Match(inner);
                 if (innerMatch.Success)

@@ -13,9 +13,9 @@ namespace DocumentBuilder.Core.Merge
             Regex.Escape("[[") + "(.+?)" + Regex.Escape("]]"),
             RegexOptions.Compiled);
 
-        // ReplaceIfNull tokens reference a field by its friendly name inside parentheses:
-        // [[=ReplaceIfNull(FriendlyName)]]. The inner name may or may not be qualified
-        // ("Template~Field" vs "Field") — callers decide how to resolve it.
+        // ReplaceIfNull tokens reference a field by name inside parentheses:
+        // [[=ReplaceIfNull(FriendlyName)]]. The inner name may or may not be fully qualified
+        // ("Customer.FirstName" vs "FirstName") — callers decide how to resolve it.
         private static readonly Regex ReplaceIfNullInnerRegex = new(
             @"\((.*?)\)",
             RegexOptions.Compiled);
@@ -46,7 +46,7 @@ namespace DocumentBuilder.Core.Merge
         {
             if (string.IsNullOrEmpty(rawMatch)) return null;
             var stripped = rawMatch!.Replace("[[", "").Replace("]]", "").Trim();
-            if (!stripped.StartsWith("=ReplaceIfNull", System.StringComparison.OrdinalIgnoreCase))
+            if (!stripped.StartsWith("=ReplaceIfNull", StringComparison.OrdinalIgnoreCase))
                 return stripped;
 
             var parenMatch = ReplaceIfNullInnerRegex.Match(stripped);

@@ -10,7 +10,7 @@ namespace DocumentBuilder.Core.Queries;
 /// </summary>
 public interface IEntityQueries<TEntity> where TEntity : PersistableEntity
 {
-    Task<TEntity> GetByID(System.Guid id);
+    Task<TEntity> GetByID(Guid id);
     Task<IEnumerable<TEntity>> GetAll();
     Task<long> Count();
 }

@@ -6,7 +6,7 @@ namespace DocumentBuilder.Core.Queries
 {
     public interface IEntityQueries<TEntity> where TEntity : PersistableEntityMinimal
     {
-        Task<TEntity> GetByID(System.Guid id);
+        Task<TEntity> GetByID(Guid id);
         Task<IEnumerable<TEntity>> GetAll();
         /// <summary>
         /// Count is a long; narrowing it to int could overflow.

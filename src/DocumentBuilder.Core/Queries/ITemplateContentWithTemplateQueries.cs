@@ -15,6 +15,6 @@ namespace DocumentBuilder.Core.Queries
         /// Yields Template objects, not contents; groupToExclude may be left out and then defaults
         /// to null.
         /// </summary>
-        Task<IEnumerable<Model.Template.Template>> GetAllWithoutContent(string group, string groupToExclude = null);        
+        Task<IEnumerable<Template>> GetAllWithoutContent(string group, string groupToExclude = null);        
     }
 }

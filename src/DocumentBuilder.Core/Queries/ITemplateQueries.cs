@@ -3,11 +3,11 @@ using System.Threading.Tasks;
 
 namespace DocumentBuilder.Core.Queries
 {
-    public interface ITemplateQueries : IEntityQueries<Model.Template.Template>
+    public interface ITemplateQueries : IEntityQueries<Template>
     {
         /// <summary>
         /// Unlike content lookups, templates are found by friendly ID alone, without a group.
         /// </summary>
-        Task<Model.Template.Template> GetByFriendlyID(string friendlyID);       
+        Task<Template> GetByFriendlyID(string friendlyID);       
     }
 }

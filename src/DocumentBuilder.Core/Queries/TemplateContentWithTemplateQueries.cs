@@ -38,8 +38,8 @@ internal class TemplateContentWithTemplateQueries : ITemplateContentWithTemplate
             var template = await _templateQuery.GetByFriendlyID(templateFriendlyIDOrTemplateContentFriendlyID);
             if (template != null)
             {
-                var templatesByTemplateFriendlyID = await _templateContentQuery.GetByGroup(group);
-                if (templatesByTemplateFriendlyID == null)
+                var groupTemplateContents = await _templateContentQuery.GetByGroup(group);
+                if (groupTemplateContents == null)
                 {
                     throw new Exception(
                         $"Template Content not found for {nameof(templateFriendlyIDOrTemplateContentFriendlyID)} = '{templateFriendlyIDOrTemplateContentFriendlyID}' and group '{group}'");
@@ -48,7 +48,7 @@ internal class TemplateContentWithTemplateQueries : ITemplateContentWithTemplate
                 // Picks the first content in the group for this template. If there is none, the
                 // composed result is null rather than an exception.
                 var templateContent =
-                    templatesByTemplateFriendlyID
+                    groupTemplateContents
                         .FirstOrDefault(x => x.TemplateID == template._id);
 
                 Console.WriteLine(
@@ -189,7 +189,7 @@ internal class TemplateContentWithTemplateQueries : ITemplateContentWithTemplate
         var allTemplates = await _templateQuery.GetAll();
 
         var allTemplatesList = allTemplates?.ToList();
-        var groupTemplatesThatHaveContent = await _templateContentQuery.GetByGroup(@group);
+        var groupTemplatesThatHaveContent = await _templateContentQuery.GetByGroup(group);
         List<Template>? groupTemplatesWithoutContent = allTemplatesList;
         if (groupTemplatesThatHaveContent != null)
         {
@@ -229,7 +229,7 @@ internal class TemplateContentWithTemplateQueries : ITemplateContentWithTemplate
     private async Task<TemplateContentWithTemplate?> GetComposedOrNullIfInvalid(
         TemplateContent? templateContent)
     {
-        if (templateContent == null || templateContent.TemplateID == null)
+        if (templateContent == null)
         {
             return null;
         }
@@ -246,7 +246,7 @@ internal class TemplateContentWithTemplateQueries : ITemplateContentWithTemplate
     private TemplateContentWithTemplate? GetComposedOrNullIfInvalid(
         TemplateContent? templateContent, Template? template)
     {
-        if (templateContent == null || templateContent.TemplateID == null)
+        if (templateContent == null)
         {
             return null;
         }

@@ -201,23 +201,23 @@ class Seeder : ISeeder
         var seedTemplateContentsWithFileNames = _seedTemplateContentRepository.GetAllWithFileNames().ToList();
         var requiredTemplates = GetRequiredTemplatesAsDictionary(seedTemplateContentsWithFileNames.Select(x => x.TemplateContent));
 
-        foreach (var templateContentFileName in seedTemplateContentsWithFileNames.GroupBy(x => x.TemplateContent.TemplateID))
+        foreach (var templateGroup in seedTemplateContentsWithFileNames.GroupBy(x => x.TemplateContent.TemplateID))
         {
-            if (requiredTemplates.TryGetValue(templateContentFileName.Key, out var templateObj))
+            if (requiredTemplates.TryGetValue(templateGroup.Key, out var parentTemplate))
             {
                 // One-based position within the template's group, in repository order.
                 var index = 0;
-                var items = templateContentFileName.ToList();
+                var items = templateGroup.ToList();
                 var isSingleItem = items.Count == 1;
 
-                foreach (var i in items)
+                foreach (var entry in items)
                 {
-                    var fileName = i.fileName;
-                    var templateContentToFix = i.TemplateContent;
+                    var fileName = entry.fileName;
+                    var templateContentToFix = entry.TemplateContent;
                     
                     index += 1;
 
-                    AssignFriendlyID(templateContentToFix, fileName, templateObj.TemplateName, isSingleItem, index);
+                    AssignFriendlyID(templateContentToFix, fileName, parentTemplate.TemplateName, isSingleItem, index);
 
                     seedTemplateContents.Add(templateContentToFix);
                 }

@@ -10,7 +10,7 @@ namespace DocumentBuilder.Core.Model.EmailTemplate
     /// </summary>
     public class EmailTemplate : TELTATRO.Data.Core.PersistableEntity
     {
-        [ExplicitKeyAttribute]
+        [ExplicitKey]
         public override Guid _id
         {
             get => base._id;
@@ -36,13 +36,13 @@ namespace DocumentBuilder.Core.Model.EmailTemplate
         /// </summary>
         public EmailTemplate Clone()
         {
-            EmailTemplate clone = (EmailTemplate)this.MemberwiseClone();
-            clone.TemplateName = new string(this.TemplateName);
-            clone.TemplateSubject = new string(this.TemplateSubject);
-            clone.TemplateContent = new string(this.TemplateContent);
-            clone.TenantCode = this.TenantCode is null ? null : new string(this.TenantCode);
-            clone.DateCreated = this.DateCreated;
-            clone.DateUpdated = this.DateUpdated;
+            EmailTemplate clone = (EmailTemplate)MemberwiseClone();
+            clone.TemplateName = new string(TemplateName);
+            clone.TemplateSubject = new string(TemplateSubject);
+            clone.TemplateContent = new string(TemplateContent);
+            clone.TenantCode = TenantCode is null ? null : new string(TenantCode);
+            clone.DateCreated = DateCreated;
+            clone.DateUpdated = DateUpdated;
             return clone;
         }
     }
