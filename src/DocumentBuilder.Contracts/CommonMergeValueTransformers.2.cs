@@ -12,9 +12,9 @@ namespace DocumentBuilder.Contracts
             switch (mergeType)
             {
                 case MergeType.HTML:
-                    return CommonMergeValueTransformers.MergeValueTransformersForHTML;
+                    return MergeValueTransformersForHTML;
                 case MergeType.XML:
-                    return CommonMergeValueTransformers.MergeValueTransformersForSharePointXML;
+                    return MergeValueTransformersForSharePointXML;
                 default:
                     return Array.Empty<MergeValueTransformer>();
             }
